@@ -612,7 +612,7 @@ namespace QuataVik
 
         public void HandleServerError(ErrorAnswer error)
         {
-            int errorId = error.errorId;
+            int errorId = (int)error.errorId;
         }
 
         private volatile bool _logined;

@@ -292,3 +292,34 @@ namespace QuataVik
         OTHER = 300,
     };
 }
+
+namespace QuataVik
+{
+    public delegate void AddContactDelegate(AddContactAnswer answer);
+
+    public delegate void AddContactsDelegate(AddContactsAnswer answer);
+
+    public delegate void DeleteContactDelegate(DeleteContactAnswer answer);
+
+    public delegate void ContactDelegate(ContactSubscribeAnswer answer);
+
+    public delegate void ContactRefreshInFolderDelegate(ContactRefreshInFolderAnswer answer);
+
+    public delegate void CalendarDelegate(CalendarSubscribeAnswer answer);
+
+    public delegate void CalendarRefreshInFolderDelegate(CalendarRefreshInFolderAnswer answer);
+
+    public delegate void DownloadCalendarICSDelegate(DownloadCalendarICSAnswer answer);
+
+    public delegate void DeleteCalendarDelegate(DeleteCalendarAnswer answer);
+
+    public delegate void CheckUpdateDelegate(CheckUpdateAnswer answer);
+
+    public delegate void CompanyNavdelegate(CompanyNavDataAnswer answer);
+
+    public delegate void CaptchaDelegate(CaptchaAnswer answer);
+
+    public delegate void ContactItemWrapperAfterWriteDelegate(Microsoft.Office.Interop.Outlook.ContactItem contact);
+
+    public delegate void ContactItemWrapperBeforeDeleteDelegate(Microsoft.Office.Interop.Outlook.ContactItem contact);
+}

@@ -1,5 +1,7 @@
 using QuataVik.SyncService;
 using Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using Exception = System.Exception;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -134,7 +136,7 @@ namespace QuataVik
             return new List<string>(0);
         }
 
-        public static bool HasExchangeEmail(string email)
+        public static bool HasExchangeEmail(string email = null)
         {
             Accounts mailAccounts = Globals.ThisAddIn.Application.GetNamespace("MAPI").Accounts;
             if (mailAccounts != null)
@@ -160,7 +162,7 @@ namespace QuataVik
             return false;
         }
 
-        public static bool CheckFolderIsHidden(Folder folder)
+        public static bool CheckFolderIsHidden(Outlook.Folder folder)
         {
             try
             {
@@ -185,7 +187,7 @@ namespace QuataVik
             }
         }
 
-        public static String GetFolderType(Folder folder)
+        public static String GetFolderType(Outlook.Folder folder)
         {
             // Lookups are keyed by FolderPath and depend on AllCurrentMailFolders having run
             // first. Before that, SPECIAL_FOLDER_LIST is empty and every folder returns
@@ -203,7 +205,7 @@ namespace QuataVik
         /// folders, along with their whole subtrees. Child folders are visited only when their
         /// default item type is mail.
         /// </summary>
-        public static void EnumerateAllMailFolders(Folder folder, string path, ref List<Folder> mailFolderList)
+        public static void EnumerateAllMailFolders(Outlook.Folder folder, string path, ref List<Outlook.Folder> mailFolderList)
         {
             if (NON_SERVER_MAILFOLDERS.Contains(folder.Name))
             {
@@ -224,7 +226,7 @@ namespace QuataVik
             Folders childFolders = folder.Folders;
             if (childFolders.Count > 0)
             {
-                foreach (Folder childFolder in childFolders)
+                foreach (Outlook.Folder childFolder in childFolders)
                 {
                     if (childFolder.DefaultItemType == OlItemType.olMailItem && NON_SERVER_MAILFOLDERS.Contains(childFolder.Name) == false)
                     {
@@ -310,7 +312,7 @@ namespace QuataVik
             }
         }
 
-        public static List<Folder> AllCurrentMailFolders()
+        public static List<Outlook.Folder> AllCurrentMailFolders()
         {
             // The default-folder classification runs once per process. Default folders created
             // after that are not reclassified.
@@ -328,10 +330,10 @@ namespace QuataVik
             // When no account matches the user name, account is null and the next line throws.
             Account account = GetUserAccount(Globals.ThisAddIn.GlobalData.UserName);
 
-            Folder rootFolder = account.DeliveryStore.GetRootFolder() as Folder;
+            Outlook.Folder rootFolder = account.DeliveryStore.GetRootFolder() as Outlook.Folder;
 
             string path = rootFolder.FolderPath;
-            List<Folder> mailFolderList = new List<Folder>();
+            List<Outlook.Folder> mailFolderList = new List<Outlook.Folder>();
             EnumerateAllMailFolders(rootFolder, path, ref mailFolderList);
 
             return mailFolderList;
@@ -623,7 +625,7 @@ namespace QuataVik
                 {
                     if (string.IsNullOrEmpty(email) == false)
                     {
-                        Recipient organizer = item.GetOrganizer();
+                        AddressEntry organizer = item.GetOrganizer();
                         if (organizer != null && object.Equals(organizer.Address, email))
                         {
                             return true;
@@ -712,7 +714,7 @@ namespace QuataVik
             Account account = GetUserAccount(Globals.ThisAddIn.GlobalData.UserName);
             if (account != null)
             {
-                foreach (Folder f in Globals.ThisAddIn.Application.Session.Folders)
+                foreach (Outlook.Folder f in Globals.ThisAddIn.Application.Session.Folders)
                 {
                     try
                     {
@@ -751,7 +753,7 @@ namespace QuataVik
 
             if (folder == null)
             {
-                foreach (Folder f in Globals.ThisAddIn.Application.Session.Folders)
+                foreach (Outlook.Folder f in Globals.ThisAddIn.Application.Session.Folders)
                 {
                     try
                     {
@@ -787,9 +789,9 @@ namespace QuataVik
 
             if (folder == null)
             {
-                Folder calendarFolder =
-                    Globals.ThisAddIn.Application.Session.GetDefaultFolder(foldersType) as Folder;
-                foreach (Folder rootFolder in calendarFolder.Folders)
+                Outlook.Folder calendarFolder =
+                    Globals.ThisAddIn.Application.Session.GetDefaultFolder(foldersType) as Outlook.Folder;
+                foreach (Outlook.Folder rootFolder in calendarFolder.Folders)
                 {
                     if (rootFolder.Name.Equals(folderName))
                     {

@@ -206,6 +206,16 @@ namespace QuataVik
             this.group1.ResumeLayout(false);
             this.group1.PerformLayout();
         }
+
+        private System.ComponentModel.IContainer components = null;
+        internal Microsoft.Office.Tools.Ribbon.RibbonTab GlobalTab;
+        internal Microsoft.Office.Tools.Ribbon.RibbonGroup group1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonSeparator separator1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonContact;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonSyncFolders;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonSetting;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonSuggestion;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonHelp;
     }
 
     [System.Diagnostics.DebuggerNonUserCode]
@@ -240,6 +250,14 @@ namespace QuataVik
 
     public partial class RibbonWriter : Microsoft.Office.Tools.Ribbon.RibbonBase
     {
+        private List<string> _alterMailList = new List<string>();
+
+        public RibbonWriter()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+            InitializeComponent();
+        }
+
         private void RibbonWriter_Load(object sender, Microsoft.Office.Tools.Ribbon.RibbonUIEventArgs e)
         {
             RefreshLanguage();
@@ -397,5 +415,12 @@ namespace QuataVik
             this.group1.ResumeLayout(false);
             this.group1.PerformLayout();
         }
+
+        private System.ComponentModel.IContainer components = null;
+        internal Microsoft.Office.Tools.Ribbon.RibbonTab WriterTab;
+        internal Microsoft.Office.Tools.Ribbon.RibbonGroup group1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton buttonContact;
+        internal Microsoft.Office.Tools.Ribbon.RibbonLabel alterMailListlabel;
+        internal Microsoft.Office.Tools.Ribbon.RibbonDropDown alterMailListDropDown;
     }
 }

@@ -53,10 +53,6 @@ namespace QuataVik
                 return false;
             }
 
-            // The mutex was created with initial ownership, so this wait adds a second recursive
-            // hold on it.
-            _mutex.WaitOne();
-
             return true;
         }
 
@@ -64,8 +60,8 @@ namespace QuataVik
         {
             if (_mutex != null)
             {
-                // Releases once per call while Lock acquired it twice.
                 _mutex.ReleaseMutex();
+                _mutex.Dispose();
 
                 _mutex = null;
             }

@@ -23,7 +23,7 @@ namespace QuataVik
         /// callTimes limits how many replies are delivered, a negative one never runs out. Returns
         /// -1 for null.
         /// </summary>
-        public int InsertDelegater(object delegater, int callTimes)
+        public int InsertDelegater(object delegater, int callTimes = 1)
         {
             if (delegater == null) return -1;
             SubscriptionUnit unit = new SubscriptionUnit

@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Action = System.Action;
 using Application = System.Windows.Forms.Application;
 using Exception = System.Exception;
+using QuataVik.Util;
 
 namespace QuataVik
 {
@@ -204,6 +205,44 @@ namespace QuataVik
                 {
                     Trace.WriteLine(string.Format("SyncPrepare in SyncCalendarUnit {0}", ex.Message)); 
                 }
+            }
+        }
+
+        private HolderData CreateFolderFromFolder(MAPIFolder folder)
+        {
+            // A folder already queued is skipped, so a second login does not subscribe it twice.
+            if (folder == null || _syncDataFromOutlook.Any(data => OutlookUtil.CompareFolders(data._FolderFromOutlook, folder) == 0))
+            {
+                return null;
+            }
+
+            HolderData holderData = new HolderData();
+            holderData._FolderFromOutlook = folder;
+            holderData._ItemsFromOutlook = folder.Items;
+            holderData._ItemsFromOutlook.ItemAdd += ItemAddEvent;
+            ((Microsoft.Office.Interop.Outlook.Folder)folder).BeforeItemMove += BeforeItemRemove;
+            folder.Folders.FolderAdd += FolderAddEvent;
+            return holderData;
+        }
+
+        private HolderData CreateFolderFromInformation(string folderName, string ownerEmail, Folder serverFolder)
+        {
+            try
+            {
+                MAPIFolder folder = null;
+                OutlookUtil.RefreshFolder(ref folder, FormatInformation(folderName, ownerEmail, serverFolder.folderId),
+                    OlItemType.olAppointmentItem, OlDefaultFolders.olFolderCalendar);
+                HolderData holderData = CreateFolderFromFolder(folder);
+                if (holderData != null)
+                {
+                    holderData._FolderFromServer = serverFolder;
+                }
+                return holderData;
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex, "CreateFolderFromInformation Failed");
+                return null;
             }
         }
 
@@ -591,7 +630,7 @@ namespace QuataVik
                     }
                     itemsAlreadyChecked[serverId] = item;
                 }
-                else if (action == OutlookNativeItemAction.Action_Unknown || action == OutlookNativeItemAction.Action_Add)
+                else if (action == OutlookNativeItemAction.Action_None || action == OutlookNativeItemAction.Action_Add)
                 {
                     string itemId = SyncUtil.GetCalendarUID(item);
                     if (dicCalendarFromServer.ContainsKey(itemId))
@@ -710,7 +749,7 @@ namespace QuataVik
                     }
                     itemsAlreadyChecked[serverId] = item;
                 }
-                else if (action == OutlookNativeItemAction.Action_Unknown || action == OutlookNativeItemAction.Action_Add)
+                else if (action == OutlookNativeItemAction.Action_None || action == OutlookNativeItemAction.Action_Add)
                 {
                     string itemId = SyncUtil.GetCalendarUID(item);
                     if (dicCalendarFromServer.ContainsKey(itemId))
@@ -892,7 +931,7 @@ namespace QuataVik
             }
 
             OutlookNativeItemAction action = SyncUtil.GetOutlookNativeItemAction(item);
-            if (action != OutlookNativeItemAction.Action_Unknown && action != OutlookNativeItemAction.Action_Add)
+            if (action != OutlookNativeItemAction.Action_None && action != OutlookNativeItemAction.Action_Add)
             {
                 Trace.WriteLine($"Calendar Item Add Action before is: {action}");
                 return false;
@@ -903,10 +942,10 @@ namespace QuataVik
             WeakReference weakThis = new WeakReference(this);
 
             if (Globals.ThisAddIn.SDKAdapter.UpdateCalendarICS(
-                user: Globals.ThisAddIn.GlobalData.UserName,
-                icsLocalFilePath: icsLocalFilePath,
+                account: Globals.ThisAddIn.GlobalData.UserName,
+                icsLocalPath: icsLocalFilePath,
                 itemId: "", //add calendar has no id at first
-                callback: (UpdateCalendarICSAnswer answer) =>
+                delegater: (UpdateCalendarICSAnswer answer) =>
                 {
                     if (weakThis.Target as SyncCalendarUnit == null)
                     {
@@ -973,17 +1012,17 @@ namespace QuataVik
             }
 
             OutlookNativeItemAction action = SyncUtil.GetOutlookNativeItemAction(item);
-            if (action == OutlookNativeItemAction.Action_Unknown || action == OutlookNativeItemAction.Action_Update)
+            if (action == OutlookNativeItemAction.Action_None || action == OutlookNativeItemAction.Action_Update)
             {
                 string icsLocal = SyncUtil.SaveCalendarToICS(item);
 
                 WeakReference weakThis = new WeakReference(this);
 
                 if (Globals.ThisAddIn.SDKAdapter.UpdateCalendarICS(
-                    user: Globals.ThisAddIn.GlobalData.UserName,
-                    icsLocalFilePath: icsLocal,
+                    account: Globals.ThisAddIn.GlobalData.UserName,
+                    icsLocalPath: icsLocal,
                     itemId: itemId,
-                    callback: (UpdateCalendarICSAnswer answer) =>
+                    delegater: (UpdateCalendarICSAnswer answer) =>
                     {
                         if (weakThis.Target as SyncCalendarUnit == null)
                         {
@@ -1049,10 +1088,10 @@ namespace QuataVik
             Boolean sync = GetSyncMark();
             
             if (Globals.ThisAddIn.SDKAdapter.DownloadCalendarICS(
-                   user: Globals.ThisAddIn.GlobalData.UserName,
+                   account: Globals.ThisAddIn.GlobalData.UserName,
                    itemId: itemId,
-                   localFilePath: icsLocal,
-                   callback: (DownloadCalendarICSAnswer answer) =>
+                   icsLocalPath: icsLocal,
+                   delegater: (DownloadCalendarICSAnswer answer) =>
                    {
                        Trace.WriteLine(string.Format("Pull Calendar CallBack {0}", itemId));
                        if (weakThis.Target as SyncCalendarUnit == null)
@@ -1140,10 +1179,10 @@ namespace QuataVik
             Boolean sync = GetSyncMark();
 
             if (Globals.ThisAddIn.SDKAdapter.DownloadCalendarICS(
-                       user: Globals.ThisAddIn.GlobalData.UserName,
+                       account: Globals.ThisAddIn.GlobalData.UserName,
                        itemId: SyncUtil.GetOutlookNativeItemServerRid(item),
-                       localFilePath: icsLocal,
-                       callback: (DownloadCalendarICSAnswer answer) =>
+                       icsLocalPath: icsLocal,
+                       delegater: (DownloadCalendarICSAnswer answer) =>
                        {
                            if (weakThis.Target as SyncCalendarUnit == null)
                            {
@@ -1225,7 +1264,7 @@ namespace QuataVik
             WeakReference weakThis = new WeakReference(this);
 
             Globals.ThisAddIn.SDKAdapter.DeleteCalendar(
-                user: Globals.ThisAddIn.GlobalData.UserName,
+                account: Globals.ThisAddIn.GlobalData.UserName,
                 itemId: uid,
                     (DeleteCalendarAnswer answer) =>
                     {

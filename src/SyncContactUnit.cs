@@ -23,6 +23,7 @@ namespace QuataVik
         private int _syncMaxCount = 200;
         private Outlook.MAPIFolder _contactFolder;
         private Outlook.Items _contactItems;
+        private Outlook.Folders _contactFolders;
         private Outlook.MAPIFolder _dlFolder;
         private int _syncAlreadyCount = 0;
         /// <summary>
@@ -446,6 +447,27 @@ namespace QuataVik
                          string.Format("MinonoDistList[{0}]", Globals.ThisAddIn.GlobalData.UserName),
                          Microsoft.Office.Interop.Outlook.OlItemType.olContactItem,
                          Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
+                }
+            }
+        }
+
+        private void RefreshContactFolder()
+        {
+            if (!string.IsNullOrEmpty(Globals.ThisAddIn.GlobalData.UserName)
+                && OutlookUtil.FolderItemIsRemoved(ref _contactFolder))
+            {
+                OutlookUtil.RefreshFolder(ref _contactFolder,
+                     string.Format("MinonoContact[{0}]", Globals.ThisAddIn.GlobalData.UserName),
+                     Microsoft.Office.Interop.Outlook.OlItemType.olContactItem,
+                     Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
+                if (_contactFolder != null)
+                {
+                    // The Items and Folders references are kept so their events stay attached.
+                    _contactItems = _contactFolder.Items;
+                    _contactItems.ItemAdd += ItemAddEvent;
+                    ((Outlook.Folder)_contactFolder).BeforeItemMove += BeforeItemRemove;
+                    _contactFolders = _contactFolder.Folders;
+                    _contactFolders.FolderAdd += FolderAddEvent;
                 }
             }
         }

@@ -6,15 +6,13 @@ using System.IO;
 
 namespace QuataVik
 {
-    delegate void UpdateCompletedHandler();
-
     class Updater
     {
         private volatile bool downloading = false;
 
         private static string lastestPackagePath = ThisAddIn.GetApplicationTempDataDirectory() + "QuataVik.exe";
         private WebClient client = new WebClient();
-        static string downloadUrl = "http://desktop-updates.example/Windows/lastestpackage/QuataVik.exe";
+        static string downloadUrl = ThisAddIn.GetSetting("UpdateUrl", "http://desktop-updates.example/Windows/lastestpackage/QuataVik.exe");
         private int progressPercentageCache = 0; 
 
         public event UpdateCompletedHandler updateCompletedHandler;

@@ -1,0 +1,139 @@
+using System;
+using System.Windows.Forms;
+
+namespace QuataVik
+{
+    /// <summary>
+    /// Authorization-code sign-in panel, hosted by SettingContainerForm. "get code" opens the
+    /// service's page with the code; Login signs in with it; Back returns to the password panel.
+    /// </summary>
+    public partial class AuthCodeLoginForm : Form
+    {
+        public event EventHandler<LoginEventArgs> loginEvent;
+
+        public AuthCodeLoginForm()
+        {
+            InitializeComponent();
+            RefreshLanguage();
+            textBoxAccount.Text = Globals.ThisAddIn.GlobalData.UserName;
+        }
+
+        private void RefreshLanguage()
+        {
+            foreach (Control control in this.Controls)
+            {
+                if (control is Label || control is Button)
+                {
+                    control.Text = Globals.ThisAddIn.GetResourceString(control.Text);
+                }
+            }
+        }
+
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            // The container reuses this panel, so each showing takes the account the password
+            // panel has just put into GlobalData.
+            if (this.Visible && !string.IsNullOrEmpty(Globals.ThisAddIn.GlobalData.UserName))
+            {
+                textBoxAccount.Text = Globals.ThisAddIn.GlobalData.UserName;
+            }
+        }
+
+        private void RaiseLoginEvent(string action, string account)
+        {
+            if (loginEvent != null)
+            {
+                loginEvent(this, new LoginEventArgs(action, account));
+            }
+        }
+
+        private void buttonGetCode_Click(object sender, EventArgs e)
+        {
+            string account = textBoxAccount.Text.Trim();
+            if (account.Length == 0)
+            {
+                textBoxAccount.Focus();
+                return;
+            }
+            WeakReference weakThis = new WeakReference(this);
+            Globals.ThisAddIn.SDKAdapter.GetOAuthInfo(account, (GetOAuthInfoAnswer answer) =>
+            {
+                AuthCodeLoginForm strongThis = weakThis.Target as AuthCodeLoginForm;
+                if (strongThis.FormInvokeRequired())
+                {
+                    strongThis.BeginInvoke(new System.Action(() =>
+                    {
+                        AuthCodeLoginForm strongThis2 = weakThis.Target as AuthCodeLoginForm;
+                        if (strongThis2.FormDisposed())
+                        {
+                            return;
+                        }
+                        // The answer has no error field; an empty address is the failure.
+                        if (string.IsNullOrEmpty(answer.targetUrl))
+                        {
+                            MessageBox.Show(Globals.ThisAddIn.GetResourceString("AuthCode_Message_NoCodePage"), "Error");
+                            return;
+                        }
+                        try
+                        {
+                            System.Diagnostics.Process.Start(answer.targetUrl);
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.Message, "Error");
+                        }
+                        strongThis2.textBoxCode.Focus();
+                    }));
+                }
+            });
+        }
+
+        private void buttonLogin_Click(object sender, EventArgs e)
+        {
+            string account = textBoxAccount.Text.Trim();
+            string code = textBoxCode.Text.Trim();
+            if (account.Length == 0 || code.Length == 0)
+            {
+                (account.Length == 0 ? textBoxAccount : textBoxCode).Focus();
+                return;
+            }
+            buttonLogin.Enabled = false;
+            WeakReference weakThis = new WeakReference(this);
+            bool sent = Globals.ThisAddIn.SDKAdapter.LoginByAuthCode(account, code, (LoginByAuthCodeAnswer answer) =>
+            {
+                AuthCodeLoginForm strongThis = weakThis.Target as AuthCodeLoginForm;
+                if (strongThis.FormInvokeRequired())
+                {
+                    strongThis.BeginInvoke(new System.Action(() =>
+                    {
+                        AuthCodeLoginForm strongThis2 = weakThis.Target as AuthCodeLoginForm;
+                        if (strongThis2.FormDisposed())
+                        {
+                            return;
+                        }
+                        strongThis2.buttonLogin.Enabled = true;
+                        if (answer.error != null)
+                        {
+                            MessageBox.Show(answer.error.errorMsg, "Error");
+                            return;
+                        }
+                        Globals.ThisAddIn.GlobalData.UserName = string.IsNullOrEmpty(answer.account) ? account : answer.account;
+                        Globals.ThisAddIn.GlobalData.Logined = true;
+                        // The container closes and disposes itself on "close", so nothing follows this.
+                        strongThis2.RaiseLoginEvent("close", account);
+                    }));
+                }
+            });
+            if (!sent)
+            {
+                buttonLogin.Enabled = true;
+            }
+        }
+
+        private void buttonBack_Click(object sender, EventArgs e)
+        {
+            RaiseLoginEvent("retry", textBoxAccount.Text.Trim());
+        }
+    }
+}
