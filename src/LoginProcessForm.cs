@@ -27,6 +27,9 @@ namespace QuataVik
             Globals.ThisAddIn.GlobalData.UserName = userName;
             Globals.ThisAddIn.GlobalData.Password = password;
             SessionId = sessionId;
+            // The handle must exist before the request goes out, or an answer arriving before
+            // ShowDialog finds InvokeRequired false and is dropped.
+            CreateHandle();
             // A non-empty session id means a picture code is pending, so the code is checked
             // first; a null or empty id goes straight to login.
             if (!string.IsNullOrEmpty(sessionId))
