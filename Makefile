@@ -27,7 +27,7 @@ test: build
 	$(MONO_ENV) dotnet test -nologo tests/QuataVik.Tests/QuataVik.Tests.csproj
 
 run: build
-	cd $(OUT) && $(MONO_ENV) mono OutlookHost.exe
+	cd $(OUT) && $(MONO_ENV) mono OutlookHost.exe $(ARGS)
 
 clean:
 	rm -rf $(OUT) src/bin src/obj stubs/*/bin stubs/*/obj tests/*/bin tests/*/obj
