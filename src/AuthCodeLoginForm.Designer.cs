@@ -2,15 +2,8 @@ namespace QuataVik
 {
     partial class AuthCodeLoginForm
     {
-        /// <summary>
-        /// 必需的设计器变量。
-        /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        /// <summary>
-        /// 清理所有正在使用的资源。
-        /// </summary>
-        /// <param name="disposing">如果应释放托管资源，为 true；否则为 false。</param>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -22,10 +15,6 @@ namespace QuataVik
 
         #region Windows 窗体设计器生成的代码
 
-        /// <summary>
-        /// 设计器支持所需的方法 - 不要修改
-        /// 使用代码编辑器修改此方法的内容。
-        /// </summary>
         private void InitializeComponent()
         {
             this.labelTip = new System.Windows.Forms.Label();
@@ -37,79 +26,56 @@ namespace QuataVik
             this.buttonLogin = new System.Windows.Forms.Button();
             this.buttonBack = new System.Windows.Forms.Button();
             this.SuspendLayout();
-            // 
-            // labelTip
-            // 
+
             this.labelTip.Location = new System.Drawing.Point(20, 16);
             this.labelTip.Name = "labelTip";
             this.labelTip.Size = new System.Drawing.Size(265, 44);
             this.labelTip.TabIndex = 0;
             this.labelTip.Text = "AuthCode_Label_Tip";
-            // 
-            // labelAccount
-            // 
+
             this.labelAccount.AutoSize = true;
             this.labelAccount.Location = new System.Drawing.Point(20, 68);
             this.labelAccount.Name = "labelAccount";
-            this.labelAccount.Size = new System.Drawing.Size(47, 13);
             this.labelAccount.TabIndex = 1;
             this.labelAccount.Text = "AuthCode_Label_Account";
-            // 
-            // textBoxAccount
-            // 
+
             this.textBoxAccount.Location = new System.Drawing.Point(20, 86);
             this.textBoxAccount.Name = "textBoxAccount";
             this.textBoxAccount.Size = new System.Drawing.Size(265, 20);
             this.textBoxAccount.TabIndex = 2;
-            // 
-            // buttonGetCode
-            // 
+
             this.buttonGetCode.Location = new System.Drawing.Point(20, 116);
             this.buttonGetCode.Name = "buttonGetCode";
             this.buttonGetCode.Size = new System.Drawing.Size(265, 28);
             this.buttonGetCode.TabIndex = 3;
             this.buttonGetCode.Text = "AuthCode_Button_GetCode";
-            this.buttonGetCode.UseVisualStyleBackColor = true;
             this.buttonGetCode.Click += new System.EventHandler(this.buttonGetCode_Click);
-            // 
-            // labelCode
-            // 
+
             this.labelCode.AutoSize = true;
             this.labelCode.Location = new System.Drawing.Point(20, 156);
             this.labelCode.Name = "labelCode";
-            this.labelCode.Size = new System.Drawing.Size(32, 13);
             this.labelCode.TabIndex = 4;
             this.labelCode.Text = "AuthCode_Label_Code";
-            // 
-            // textBoxCode
-            // 
+
             this.textBoxCode.Location = new System.Drawing.Point(20, 174);
             this.textBoxCode.Name = "textBoxCode";
             this.textBoxCode.Size = new System.Drawing.Size(265, 20);
             this.textBoxCode.TabIndex = 5;
-            // 
-            // buttonLogin
-            // 
+
             this.buttonLogin.Location = new System.Drawing.Point(20, 210);
             this.buttonLogin.Name = "buttonLogin";
             this.buttonLogin.Size = new System.Drawing.Size(128, 28);
             this.buttonLogin.TabIndex = 6;
             this.buttonLogin.Text = "AuthCode_Button_Login";
-            this.buttonLogin.UseVisualStyleBackColor = true;
             this.buttonLogin.Click += new System.EventHandler(this.buttonLogin_Click);
-            // 
-            // buttonBack
-            // 
+
             this.buttonBack.Location = new System.Drawing.Point(157, 210);
             this.buttonBack.Name = "buttonBack";
             this.buttonBack.Size = new System.Drawing.Size(128, 28);
             this.buttonBack.TabIndex = 7;
             this.buttonBack.Text = "AuthCode_Button_Back";
-            this.buttonBack.UseVisualStyleBackColor = true;
             this.buttonBack.Click += new System.EventHandler(this.buttonBack_Click);
-            // 
-            // AuthCodeLoginForm
-            // 
+
             this.AcceptButton = this.buttonLogin;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -126,7 +92,6 @@ namespace QuataVik
             this.Name = "AuthCodeLoginForm";
             this.ResumeLayout(false);
             this.PerformLayout();
-
         }
 
         #endregion

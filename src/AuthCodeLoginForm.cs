@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace QuataVik
 {
     /// <summary>
-    /// Authorization-code sign-in panel, hosted by SettingContainerForm. "get code" opens the
-    /// service's page with the code; Login signs in with it; Back returns to the password panel.
+    /// Authorization-code sign-in panel, hosted by SettingContainerForm: "get code" opens the
+    /// service's page with the code, Login signs in with it, Back returns to the password panel.
     /// </summary>
     public partial class AuthCodeLoginForm : Form
     {
@@ -32,7 +32,7 @@ namespace QuataVik
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);
-            // The container reuses this panel, so each showing takes the account the password
+            // The container reuses this panel, so each showing takes the account that the password
             // panel has just put into GlobalData.
             if (this.Visible && !string.IsNullOrEmpty(Globals.ThisAddIn.GlobalData.UserName))
             {
@@ -40,53 +40,36 @@ namespace QuataVik
             }
         }
 
-        private void RaiseLoginEvent(string action, string account)
+        private void RaiseLoginEvent(string action)
         {
             if (loginEvent != null)
             {
-                loginEvent(this, new LoginEventArgs(action, account));
+                loginEvent(this, new LoginEventArgs(action, textBoxAccount.Text.Trim()));
             }
         }
 
         private void buttonGetCode_Click(object sender, EventArgs e)
         {
-            string account = textBoxAccount.Text.Trim();
-            if (account.Length == 0)
-            {
-                textBoxAccount.Focus();
-                return;
-            }
             WeakReference weakThis = new WeakReference(this);
-            Globals.ThisAddIn.SDKAdapter.GetOAuthInfo(account, (GetOAuthInfoAnswer answer) =>
-            {
-                AuthCodeLoginForm strongThis = weakThis.Target as AuthCodeLoginForm;
-                if (strongThis.FormInvokeRequired())
+            Globals.ThisAddIn.SDKAdapter.GetOAuthInfo(textBoxAccount.Text.Trim(), answer =>
+                weakThis.BeginInvokeOnForm<AuthCodeLoginForm>(form =>
                 {
-                    strongThis.BeginInvoke(new System.Action(() =>
+                    // The answer has no error field; an empty address is the failure.
+                    if (string.IsNullOrEmpty(answer.targetUrl))
                     {
-                        AuthCodeLoginForm strongThis2 = weakThis.Target as AuthCodeLoginForm;
-                        if (strongThis2.FormDisposed())
-                        {
-                            return;
-                        }
-                        // The answer has no error field; an empty address is the failure.
-                        if (string.IsNullOrEmpty(answer.targetUrl))
-                        {
-                            MessageBox.Show(Globals.ThisAddIn.GetResourceString("AuthCode_Message_NoCodePage"), "Error");
-                            return;
-                        }
-                        try
-                        {
-                            System.Diagnostics.Process.Start(answer.targetUrl);
-                        }
-                        catch (Exception ex)
-                        {
-                            MessageBox.Show(ex.Message, "Error");
-                        }
-                        strongThis2.textBoxCode.Focus();
-                    }));
-                }
-            });
+                        MessageBox.Show(Globals.ThisAddIn.GetResourceString("AuthCode_Message_NoCodePage"), "Error");
+                        return;
+                    }
+                    try
+                    {
+                        System.Diagnostics.Process.Start(answer.targetUrl);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Error");
+                    }
+                    form.textBoxCode.Focus();
+                }));
         }
 
         private void buttonLogin_Click(object sender, EventArgs e)
@@ -98,42 +81,26 @@ namespace QuataVik
                 (account.Length == 0 ? textBoxAccount : textBoxCode).Focus();
                 return;
             }
-            buttonLogin.Enabled = false;
             WeakReference weakThis = new WeakReference(this);
-            bool sent = Globals.ThisAddIn.SDKAdapter.LoginByAuthCode(account, code, (LoginByAuthCodeAnswer answer) =>
-            {
-                AuthCodeLoginForm strongThis = weakThis.Target as AuthCodeLoginForm;
-                if (strongThis.FormInvokeRequired())
+            buttonLogin.Enabled = !Globals.ThisAddIn.SDKAdapter.LoginByAuthCode(account, code, answer =>
+                weakThis.BeginInvokeOnForm<AuthCodeLoginForm>(form =>
                 {
-                    strongThis.BeginInvoke(new System.Action(() =>
+                    form.buttonLogin.Enabled = true;
+                    if (answer.error != null)
                     {
-                        AuthCodeLoginForm strongThis2 = weakThis.Target as AuthCodeLoginForm;
-                        if (strongThis2.FormDisposed())
-                        {
-                            return;
-                        }
-                        strongThis2.buttonLogin.Enabled = true;
-                        if (answer.error != null)
-                        {
-                            MessageBox.Show(answer.error.errorMsg, "Error");
-                            return;
-                        }
-                        Globals.ThisAddIn.GlobalData.UserName = string.IsNullOrEmpty(answer.account) ? account : answer.account;
-                        Globals.ThisAddIn.GlobalData.Logined = true;
-                        // The container closes and disposes itself on "close", so nothing follows this.
-                        strongThis2.RaiseLoginEvent("close", account);
-                    }));
-                }
-            });
-            if (!sent)
-            {
-                buttonLogin.Enabled = true;
-            }
+                        MessageBox.Show(answer.error.errorMsg, "Error");
+                        return;
+                    }
+                    Globals.ThisAddIn.GlobalData.UserName = string.IsNullOrEmpty(answer.account) ? account : answer.account;
+                    Globals.ThisAddIn.GlobalData.Logined = true;
+                    // The container closes and disposes itself on "close".
+                    form.RaiseLoginEvent("close");
+                }));
         }
 
         private void buttonBack_Click(object sender, EventArgs e)
         {
-            RaiseLoginEvent("retry", textBoxAccount.Text.Trim());
+            RaiseLoginEvent("retry");
         }
     }
 }

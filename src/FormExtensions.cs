@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace QuataVik
@@ -22,6 +23,27 @@ namespace QuataVik
         public static bool FormDisposed(this Form form)
         {
             return OutlookUtil.FormDisposed(form);
+        }
+
+        /// <summary>
+        /// For SDK answers, which arrive on the pipe thread: runs action on the thread of the form
+        /// weakThis holds, unless the form is gone by then (the weakThis + FormInvokeRequired +
+        /// BeginInvoke + FormDisposed pattern of LoginProcessForm).
+        /// </summary>
+        public static void BeginInvokeOnForm<T>(this WeakReference weakThis, Action<T> action) where T : Form
+        {
+            T strongThis = weakThis.Target as T;
+            if (strongThis.FormInvokeRequired())
+            {
+                strongThis.BeginInvoke(new Action(() =>
+                {
+                    T strongThis2 = weakThis.Target as T;
+                    if (!strongThis2.FormDisposed())
+                    {
+                        action(strongThis2);
+                    }
+                }));
+            }
         }
     }
 }

@@ -2,15 +2,8 @@ namespace QuataVik
 {
     partial class SettingForm
     {
-        /// <summary>
-        /// 必需的设计器变量。
-        /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        /// <summary>
-        /// 清理所有正在使用的资源。
-        /// </summary>
-        /// <param name="disposing">如果应释放托管资源，为 true；否则为 false。</param>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -22,10 +15,6 @@ namespace QuataVik
 
         #region Windows 窗体设计器生成的代码
 
-        /// <summary>
-        /// 设计器支持所需的方法 - 不要修改
-        /// 使用代码编辑器修改此方法的内容。
-        /// </summary>
         private void InitializeComponent()
         {
             this.labelAccount = new System.Windows.Forms.Label();
@@ -40,52 +29,37 @@ namespace QuataVik
             this.buttonCheckUpdate = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxCaptcha)).BeginInit();
             this.SuspendLayout();
-            // 
-            // labelAccount
-            // 
+
             this.labelAccount.AutoSize = true;
             this.labelAccount.Location = new System.Drawing.Point(20, 24);
             this.labelAccount.Name = "labelAccount";
-            this.labelAccount.Size = new System.Drawing.Size(47, 13);
             this.labelAccount.TabIndex = 0;
             this.labelAccount.Text = "Setting_Label_Account";
-            // 
-            // textBoxAccount
-            // 
+
             this.textBoxAccount.Location = new System.Drawing.Point(20, 42);
             this.textBoxAccount.Name = "textBoxAccount";
             this.textBoxAccount.Size = new System.Drawing.Size(265, 20);
             this.textBoxAccount.TabIndex = 1;
-            // 
-            // labelPassword
-            // 
+
             this.labelPassword.AutoSize = true;
             this.labelPassword.Location = new System.Drawing.Point(20, 76);
             this.labelPassword.Name = "labelPassword";
-            this.labelPassword.Size = new System.Drawing.Size(53, 13);
             this.labelPassword.TabIndex = 2;
             this.labelPassword.Text = "Setting_Label_Password";
-            // 
-            // textBoxPassword
-            // 
+
             this.textBoxPassword.Location = new System.Drawing.Point(20, 94);
             this.textBoxPassword.Name = "textBoxPassword";
             this.textBoxPassword.PasswordChar = '*';
             this.textBoxPassword.Size = new System.Drawing.Size(265, 20);
             this.textBoxPassword.TabIndex = 3;
-            // 
-            // labelCaptcha
-            // 
+
             this.labelCaptcha.AutoSize = true;
             this.labelCaptcha.Location = new System.Drawing.Point(20, 128);
             this.labelCaptcha.Name = "labelCaptcha";
-            this.labelCaptcha.Size = new System.Drawing.Size(47, 13);
             this.labelCaptcha.TabIndex = 4;
             this.labelCaptcha.Text = "Setting_Label_Captcha";
             this.labelCaptcha.Visible = false;
-            // 
-            // pictureBoxCaptcha
-            // 
+
             this.pictureBoxCaptcha.Cursor = System.Windows.Forms.Cursors.Hand;
             this.pictureBoxCaptcha.Location = new System.Drawing.Point(20, 146);
             this.pictureBoxCaptcha.Name = "pictureBoxCaptcha";
@@ -95,47 +69,34 @@ namespace QuataVik
             this.pictureBoxCaptcha.TabStop = false;
             this.pictureBoxCaptcha.Visible = false;
             this.pictureBoxCaptcha.Click += new System.EventHandler(this.pictureBoxCaptcha_Click);
-            // 
-            // textBoxCaptcha
-            // 
+
             this.textBoxCaptcha.Location = new System.Drawing.Point(150, 156);
             this.textBoxCaptcha.Name = "textBoxCaptcha";
             this.textBoxCaptcha.Size = new System.Drawing.Size(135, 20);
             this.textBoxCaptcha.TabIndex = 6;
             this.textBoxCaptcha.Visible = false;
-            // 
-            // buttonLogin
-            // 
+
             this.buttonLogin.Location = new System.Drawing.Point(20, 204);
             this.buttonLogin.Name = "buttonLogin";
             this.buttonLogin.Size = new System.Drawing.Size(128, 28);
             this.buttonLogin.TabIndex = 7;
             this.buttonLogin.Text = "Setting_Button_Login";
-            this.buttonLogin.UseVisualStyleBackColor = true;
             this.buttonLogin.Click += new System.EventHandler(this.buttonLogin_Click);
-            // 
-            // buttonCancel
-            // 
+
             this.buttonCancel.Location = new System.Drawing.Point(157, 204);
             this.buttonCancel.Name = "buttonCancel";
             this.buttonCancel.Size = new System.Drawing.Size(128, 28);
             this.buttonCancel.TabIndex = 8;
             this.buttonCancel.Text = "Setting_Button_Cancel";
-            this.buttonCancel.UseVisualStyleBackColor = true;
             this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
-            // 
-            // buttonCheckUpdate
-            // 
+
             this.buttonCheckUpdate.Location = new System.Drawing.Point(20, 296);
             this.buttonCheckUpdate.Name = "buttonCheckUpdate";
             this.buttonCheckUpdate.Size = new System.Drawing.Size(265, 28);
             this.buttonCheckUpdate.TabIndex = 9;
             this.buttonCheckUpdate.Text = "Setting_Button_CheckUpdate";
-            this.buttonCheckUpdate.UseVisualStyleBackColor = true;
             this.buttonCheckUpdate.Click += new System.EventHandler(this.buttonCheckUpdate_Click);
-            // 
-            // SettingForm
-            // 
+
             this.AcceptButton = this.buttonLogin;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -155,7 +116,6 @@ namespace QuataVik
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxCaptcha)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
-
         }
 
         #endregion

@@ -6,15 +6,15 @@ using System.Windows.Forms;
 namespace QuataVik
 {
     /// <summary>
-    /// Password sign-in panel, hosted by SettingContainerForm. It only raises loginEvent from
-    /// button clicks and SDK answers, never while loading, and never closes itself: the container
-    /// shows the same instance again after "retry".
+    /// Password sign-in panel, hosted by SettingContainerForm. It raises loginEvent only from
+    /// clicks and SDK answers, never while loading, and never closes itself: the container shows
+    /// the same instance again after "retry".
     /// </summary>
     public partial class SettingForm : Form
     {
         private const int LOGIN_TYPE_AUTHCODE = 1;
 
-        // Set when the service asked for a picture code; the next login verifies the code first.
+        // Set when the service asks for a picture code; the next login verifies the code first.
         private string _sessionId = "";
 
         public event EventHandler<LoginEventArgs> loginEvent;
@@ -38,11 +38,11 @@ namespace QuataVik
             }
         }
 
-        private void RaiseLoginEvent(string action, string account)
+        private void RaiseLoginEvent(string action)
         {
             if (loginEvent != null)
             {
-                loginEvent(this, new LoginEventArgs(action, account));
+                loginEvent(this, new LoginEventArgs(action, textBoxAccount.Text.Trim()));
             }
         }
 
@@ -54,53 +54,32 @@ namespace QuataVik
                 textBoxAccount.Focus();
                 return;
             }
-            buttonLogin.Enabled = false;
             WeakReference weakThis = new WeakReference(this);
-            bool sent = Globals.ThisAddIn.SDKAdapter.GetLoginType(account, (GetLoginTypeAnswer answer) =>
-            {
-                SettingForm strongThis = weakThis.Target as SettingForm;
-                if (strongThis.FormInvokeRequired())
-                {
-                    strongThis.BeginInvoke(new System.Action(() =>
-                    {
-                        SettingForm strongThis2 = weakThis.Target as SettingForm;
-                        if (strongThis2.FormDisposed())
-                        {
-                            return;
-                        }
-                        strongThis2.buttonLogin.Enabled = true;
-                        strongThis2.Login(account, answer.loginType);
-                    }));
-                }
-            });
-            if (!sent)
-            {
-                buttonLogin.Enabled = true;
-            }
+            buttonLogin.Enabled = !Globals.ThisAddIn.SDKAdapter.GetLoginType(account, answer =>
+                weakThis.BeginInvokeOnForm<SettingForm>(form => form.Login(account, answer.loginType)));
         }
 
         private void Login(string account, int loginType)
         {
+            buttonLogin.Enabled = true;
             if (loginType == LOGIN_TYPE_AUTHCODE)
             {
                 // The code panel takes its account from GlobalData.
                 Globals.ThisAddIn.GlobalData.UserName = account;
-                RaiseLoginEvent("authcode", account);
+                RaiseLoginEvent("authcode");
                 return;
             }
-            string code = textBoxCaptcha.Visible ? textBoxCaptcha.Text.Trim() : "";
             DialogResult result;
-            using (LoginProcessForm processForm = new LoginProcessForm(account, textBoxPassword.Text, _sessionId, code))
+            using (LoginProcessForm processForm = new LoginProcessForm(account, textBoxPassword.Text, _sessionId,
+                textBoxCaptcha.Visible ? textBoxCaptcha.Text.Trim() : ""))
             {
                 result = processForm.ShowDialog(this.ParentForm);
                 _sessionId = processForm.SessionId ?? "";
             }
             if (result == DialogResult.OK)
             {
-                _sessionId = "";
-                ShowCaptcha(false);
-                // The container closes and disposes itself on "close", so nothing follows this.
-                RaiseLoginEvent("close", account);
+                // The container closes and disposes itself on "close".
+                RaiseLoginEvent("close");
             }
             else if (_sessionId.Length > 0)
             {
@@ -111,38 +90,24 @@ namespace QuataVik
         private void RequestCaptcha()
         {
             WeakReference weakThis = new WeakReference(this);
-            Globals.ThisAddIn.SDKAdapter.GetCaptcha(_sessionId, pictureBoxCaptcha.Width, pictureBoxCaptcha.Height, (CaptchaAnswer answer) =>
-            {
-                SettingForm strongThis = weakThis.Target as SettingForm;
-                if (strongThis.FormInvokeRequired())
+            Globals.ThisAddIn.SDKAdapter.GetCaptcha(_sessionId, pictureBoxCaptcha.Width, pictureBoxCaptcha.Height, answer =>
+                weakThis.BeginInvokeOnForm<SettingForm>(form =>
                 {
-                    strongThis.BeginInvoke(new System.Action(() =>
+                    if (answer.error != null)
                     {
-                        SettingForm strongThis2 = weakThis.Target as SettingForm;
-                        if (strongThis2.FormDisposed())
-                        {
-                            return;
-                        }
-                        if (answer.error != null)
-                        {
-                            MessageBox.Show(answer.error.errorMsg, "Error");
-                            return;
-                        }
-                        strongThis2.SetCaptchaImage(answer.imgBase64);
-                    }));
-                }
-            });
+                        MessageBox.Show(answer.error.errorMsg, "Error");
+                    }
+                    else if (!string.IsNullOrEmpty(answer.imgBase64))
+                    {
+                        form.SetCaptchaImage(answer.imgBase64);
+                    }
+                }));
         }
 
         private void SetCaptchaImage(string imgBase64)
         {
-            if (string.IsNullOrEmpty(imgBase64))
-            {
-                return;
-            }
             // Tolerates a "data:image/png;base64," prefix.
-            int comma = imgBase64.IndexOf(',');
-            byte[] data = Convert.FromBase64String(comma >= 0 ? imgBase64.Substring(comma + 1) : imgBase64);
+            byte[] data = Convert.FromBase64String(imgBase64.Substring(imgBase64.IndexOf(',') + 1));
             Image old = pictureBoxCaptcha.Image;
             using (MemoryStream stream = new MemoryStream(data))
             using (Image image = Image.FromStream(stream))
@@ -154,16 +119,9 @@ namespace QuataVik
             {
                 old.Dispose();
             }
+            labelCaptcha.Visible = pictureBoxCaptcha.Visible = textBoxCaptcha.Visible = true;
             textBoxCaptcha.Text = "";
-            ShowCaptcha(true);
             textBoxCaptcha.Focus();
-        }
-
-        private void ShowCaptcha(bool show)
-        {
-            labelCaptcha.Visible = show;
-            pictureBoxCaptcha.Visible = show;
-            textBoxCaptcha.Visible = show;
         }
 
         private void pictureBoxCaptcha_Click(object sender, EventArgs e)
@@ -177,40 +135,24 @@ namespace QuataVik
 
         private void buttonCancel_Click(object sender, EventArgs e)
         {
-            RaiseLoginEvent("close", textBoxAccount.Text.Trim());
+            RaiseLoginEvent("close");
         }
 
         private void buttonCheckUpdate_Click(object sender, EventArgs e)
         {
-            buttonCheckUpdate.Enabled = false;
             WeakReference weakThis = new WeakReference(this);
-            bool sent = Globals.ThisAddIn.SDKAdapter.CheckUpdate(Globals.ThisAddIn.GlobalData.UserName ?? "", (CheckUpdateAnswer answer) =>
-            {
-                SettingForm strongThis = weakThis.Target as SettingForm;
-                if (strongThis.FormInvokeRequired())
+            buttonCheckUpdate.Enabled = !Globals.ThisAddIn.SDKAdapter.CheckUpdate(Globals.ThisAddIn.GlobalData.UserName ?? "", answer =>
+                weakThis.BeginInvokeOnForm<SettingForm>(form =>
                 {
-                    strongThis.BeginInvoke(new System.Action(() =>
+                    form.buttonCheckUpdate.Enabled = true;
+                    if (answer.error != null)
                     {
-                        SettingForm strongThis2 = weakThis.Target as SettingForm;
-                        if (strongThis2.FormDisposed())
-                        {
-                            return;
-                        }
-                        strongThis2.buttonCheckUpdate.Enabled = true;
-                        if (answer.error != null)
-                        {
-                            MessageBox.Show(answer.error.errorMsg, "Error");
-                            return;
-                        }
-                        // A manual check, so "already the latest" is shown too.
-                        Globals.ThisAddIn.GlobalData.HandleUpdateAnswer(answer.updateStatus, answer.appVersion, answer.updateInfo, true, strongThis2);
-                    }));
-                }
-            });
-            if (!sent)
-            {
-                buttonCheckUpdate.Enabled = true;
-            }
+                        MessageBox.Show(answer.error.errorMsg, "Error");
+                        return;
+                    }
+                    // A manual check, so "already the latest" is shown too.
+                    Globals.ThisAddIn.GlobalData.HandleUpdateAnswer(answer.updateStatus, answer.appVersion, answer.updateInfo, true, form);
+                }));
         }
     }
 }

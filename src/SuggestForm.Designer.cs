@@ -2,15 +2,8 @@ namespace QuataVik
 {
     partial class SuggestForm
     {
-        /// <summary>
-        /// 必需的设计器变量。
-        /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        /// <summary>
-        /// 清理所有正在使用的资源。
-        /// </summary>
-        /// <param name="disposing">如果应释放托管资源，为 true；否则为 false。</param>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -22,10 +15,6 @@ namespace QuataVik
 
         #region Windows 窗体设计器生成的代码
 
-        /// <summary>
-        /// 设计器支持所需的方法 - 不要修改
-        /// 使用代码编辑器修改此方法的内容。
-        /// </summary>
         private void InitializeComponent()
         {
             this.labelContent = new System.Windows.Forms.Label();
@@ -36,18 +25,13 @@ namespace QuataVik
             this.buttonSend = new System.Windows.Forms.Button();
             this.buttonCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
-            // 
-            // labelContent
-            // 
+
             this.labelContent.AutoSize = true;
             this.labelContent.Location = new System.Drawing.Point(12, 12);
             this.labelContent.Name = "labelContent";
-            this.labelContent.Size = new System.Drawing.Size(55, 13);
             this.labelContent.TabIndex = 0;
             this.labelContent.Text = "Suggest_Label_Content";
-            // 
-            // textBoxContent
-            // 
+
             this.textBoxContent.AcceptsReturn = true;
             this.textBoxContent.Location = new System.Drawing.Point(12, 30);
             this.textBoxContent.Multiline = true;
@@ -55,55 +39,39 @@ namespace QuataVik
             this.textBoxContent.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.textBoxContent.Size = new System.Drawing.Size(416, 200);
             this.textBoxContent.TabIndex = 1;
-            // 
-            // labelFile
-            // 
+
             this.labelFile.AutoSize = true;
             this.labelFile.Location = new System.Drawing.Point(12, 242);
             this.labelFile.Name = "labelFile";
-            this.labelFile.Size = new System.Drawing.Size(55, 13);
             this.labelFile.TabIndex = 2;
             this.labelFile.Text = "Suggest_Label_File";
-            // 
-            // textBoxFile
-            // 
+
             this.textBoxFile.Location = new System.Drawing.Point(12, 260);
             this.textBoxFile.Name = "textBoxFile";
             this.textBoxFile.Size = new System.Drawing.Size(326, 20);
             this.textBoxFile.TabIndex = 3;
-            // 
-            // buttonBrowse
-            // 
+
             this.buttonBrowse.Location = new System.Drawing.Point(344, 258);
             this.buttonBrowse.Name = "buttonBrowse";
             this.buttonBrowse.Size = new System.Drawing.Size(84, 24);
             this.buttonBrowse.TabIndex = 4;
             this.buttonBrowse.Text = "Suggest_Button_Browse";
-            this.buttonBrowse.UseVisualStyleBackColor = true;
             this.buttonBrowse.Click += new System.EventHandler(this.buttonBrowse_Click);
-            // 
-            // buttonSend
-            // 
+
             this.buttonSend.Location = new System.Drawing.Point(254, 298);
             this.buttonSend.Name = "buttonSend";
             this.buttonSend.Size = new System.Drawing.Size(84, 28);
             this.buttonSend.TabIndex = 5;
             this.buttonSend.Text = "Suggest_Button_Send";
-            this.buttonSend.UseVisualStyleBackColor = true;
             this.buttonSend.Click += new System.EventHandler(this.buttonSend_Click);
-            // 
-            // buttonCancel
-            // 
+
             this.buttonCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.buttonCancel.Location = new System.Drawing.Point(344, 298);
             this.buttonCancel.Name = "buttonCancel";
             this.buttonCancel.Size = new System.Drawing.Size(84, 28);
             this.buttonCancel.TabIndex = 6;
             this.buttonCancel.Text = "Suggest_Button_Cancel";
-            this.buttonCancel.UseVisualStyleBackColor = true;
-            // 
-            // SuggestForm
-            // 
+
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.buttonCancel;
@@ -124,7 +92,6 @@ namespace QuataVik
             this.Text = "Suggest_Windows_Title";
             this.ResumeLayout(false);
             this.PerformLayout();
-
         }
 
         #endregion

@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace QuataVik
 {
     /// <summary>
-    /// Feedback dialog: a text and an optional file go to the service. It also works while
-    /// signed out, with an empty account.
+    /// Feedback dialog: a text and an optional file go to the service. It also opens while signed
+    /// out, and then sends an empty account.
     /// </summary>
     public partial class SuggestForm : Form
     {
@@ -32,7 +32,6 @@ namespace QuataVik
         {
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                dialog.Title = Globals.ThisAddIn.GetResourceString("Suggest_Label_File");
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
                     textBoxFile.Text = dialog.FileName;
@@ -44,47 +43,27 @@ namespace QuataVik
         {
             string content = textBoxContent.Text.Trim();
             string filePath = textBoxFile.Text.Trim();
-            if (content.Length == 0)
+            string message = content.Length == 0 ? "Suggest_Message_Empty"
+                : (filePath.Length > 0 && !File.Exists(filePath) ? "Suggest_Message_FileNotFound" : null);
+            if (message != null)
             {
-                MessageBox.Show(Globals.ThisAddIn.GetResourceString("Suggest_Message_Empty"), Globals.ThisAddIn.GetResourceString("Message_Note"));
-                textBoxContent.Focus();
+                MessageBox.Show(Globals.ThisAddIn.GetResourceString(message), Globals.ThisAddIn.GetResourceString("Message_Note"));
                 return;
             }
-            if (filePath.Length > 0 && !File.Exists(filePath))
-            {
-                MessageBox.Show(Globals.ThisAddIn.GetResourceString("Suggest_Message_FileNotFound"), Globals.ThisAddIn.GetResourceString("Message_Note"));
-                return;
-            }
-            buttonSend.Enabled = false;
             WeakReference weakThis = new WeakReference(this);
-            bool sent = Globals.ThisAddIn.SDKAdapter.UploadFeedback(Globals.ThisAddIn.GlobalData.UserName ?? "", filePath, content, (FeedbackAnswer answer) =>
-            {
-                SuggestForm strongThis = weakThis.Target as SuggestForm;
-                if (strongThis.FormInvokeRequired())
+            buttonSend.Enabled = !Globals.ThisAddIn.SDKAdapter.UploadFeedback(Globals.ThisAddIn.GlobalData.UserName ?? "", filePath, content, answer =>
+                weakThis.BeginInvokeOnForm<SuggestForm>(form =>
                 {
-                    strongThis.BeginInvoke(new System.Action(() =>
+                    form.buttonSend.Enabled = true;
+                    if (answer.error != null)
                     {
-                        SuggestForm strongThis2 = weakThis.Target as SuggestForm;
-                        if (strongThis2.FormDisposed())
-                        {
-                            return;
-                        }
-                        strongThis2.buttonSend.Enabled = true;
-                        if (answer.error != null)
-                        {
-                            MessageBox.Show(answer.error.errorMsg, "Error");
-                            return;
-                        }
-                        MessageBox.Show(Globals.ThisAddIn.GetResourceString("Suggest_Message_Thanks"), Globals.ThisAddIn.GetResourceString("Message_Note"));
-                        strongThis2.DialogResult = DialogResult.OK;
-                        strongThis2.Close();
-                    }));
-                }
-            });
-            if (!sent)
-            {
-                buttonSend.Enabled = true;
-            }
+                        MessageBox.Show(answer.error.errorMsg, "Error");
+                        return;
+                    }
+                    MessageBox.Show(Globals.ThisAddIn.GetResourceString("Suggest_Message_Thanks"), Globals.ThisAddIn.GetResourceString("Message_Note"));
+                    form.DialogResult = DialogResult.OK;
+                    form.Close();
+                }));
         }
     }
 }

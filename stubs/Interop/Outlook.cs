@@ -368,6 +368,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface Recipient
     {
         string Address { get; }
+        string Name { get; }
         AddressEntry AddressEntry { get; set; }
         int Type { get; set; }
     }
