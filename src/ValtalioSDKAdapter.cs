@@ -864,7 +864,7 @@ namespace QuataVik
             int timer = 1;
             for (; ; )
             {
-                Process[] processes = Process.GetProcessesByName(this._serverName);
+                Process[] processes = GetServerProcesses();
                 if (processes.Length == 0)
                 {
                     return true;
@@ -882,12 +882,38 @@ namespace QuataVik
         }
 
         /// <summary>
+        /// The running service processes. Mono names the process of a managed exe after the
+        /// runtime, so there the command lines are searched as well.
+        /// </summary>
+        private Process[] GetServerProcesses()
+        {
+            List<Process> processes = new List<Process>(Process.GetProcessesByName(this._serverName));
+            if (processes.Count == 0 && Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                foreach (Process process in Process.GetProcesses())
+                {
+                    try
+                    {
+                        if (System.IO.File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains(this._serverName + ".exe"))
+                        {
+                            processes.Add(process);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            return processes.ToArray();
+        }
+
+        /// <summary>
         /// Check server process.
         /// </summary>
         /// <returns>return true if Server is running.</returns>
         public bool CheckServerProcess()
         {
-            Process[] processes = Process.GetProcessesByName(this._serverName);
+            Process[] processes = GetServerProcesses();
             if (processes.Length == 0)
             {
                 return false;
