@@ -38,6 +38,17 @@ namespace QuataVik
             }
         }
 
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            // Mono's modal loop disables every open form when a dialog starts, this embedded panel
+            // too; the panel takes its input back once its container shows.
+            if (ParentForm != null)
+            {
+                ParentForm.Shown += (sender, args) => Enabled = true;
+            }
+        }
+
         private void RaiseLoginEvent(string action)
         {
             if (loginEvent != null)

@@ -99,7 +99,18 @@ namespace QuataVik
             if (contact != null)
             {
                 ContactItemWrapper wrapper = new ContactItemWrapper(contact);
-                wrapper.AfterWrite = written => GlobalData.MarkContactToUpdate(written);
+                Contact lastWritten = new Contact();
+                lastWritten.UpdateFromOutlook(contact);
+                wrapper.AfterWrite = written =>
+                {
+                    // The add-in's own saves only change its sync properties; they are not sent
+                    // back, or every answer would start the next update.
+                    if (!lastWritten.SameToOutlook(written))
+                    {
+                        lastWritten.UpdateFromOutlook(written);
+                        GlobalData.MarkContactToUpdate(written);
+                    }
+                };
                 inspectorEvents.Close += wrapper.CloseContactItemWrapper;
             }
             else if (appointment != null)
