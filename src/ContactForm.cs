@@ -85,9 +85,6 @@ namespace QuataVik
             _searchPacketId = -1;
             if (_searchForm != null)
             {
-                // The pop-up removes its keyboard hook in OnFormClosed, which Close reaches only
-                // when the window handle exists.
-                IntPtr handle = _searchForm.Handle;
                 _searchForm.Close();
                 _searchForm.Dispose();
                 _searchForm = null;
@@ -242,6 +239,8 @@ namespace QuataVik
             if (_searchForm == null)
             {
                 _searchForm = new ContactSearchForm();
+                // The pop-up marshals its search answers to its own handle; without one they are dropped.
+                IntPtr popupHandle = _searchForm.Handle;
                 _searchForm.SearchCompleted = (searchContent, editHwnd, showName, email) => AddChosen(new ContactMemberItem(showName ?? "", email ?? ""));
             }
             _searchForm.SearchContact(text, textBoxSearch.PointToScreen(new Point(0, textBoxSearch.Height)), textBoxSearch.Handle);
