@@ -62,7 +62,7 @@ namespace QuataVik
                     }
                     try
                     {
-                        System.Diagnostics.Process.Start(answer.targetUrl);
+                        OutlookUtil.OpenUrl(answer.targetUrl);
                     }
                     catch (Exception ex)
                     {

@@ -339,6 +339,22 @@ namespace QuataVik
             return mailFolderList;
         }
 
+        /// <summary>
+        /// Opens an address with the system's URL opener. Mono's shell execute does not hand URLs
+        /// to one, so there xdg-open is asked directly.
+        /// </summary>
+        public static void OpenUrl(string url)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Process.Start("xdg-open", url);
+            }
+            else
+            {
+                Process.Start(url);
+            }
+        }
+
         public static bool FormInvokeRequired(Form form)
         {
             if (FormDisposed(form))

@@ -88,7 +88,7 @@ namespace QuataVik
         {
             var url =
                 "http://mailhelp.example/smartmail/detail.vm?knoId=20298293";
-            System.Diagnostics.Process.Start(url);
+            OutlookUtil.OpenUrl(url);
         }
 
         private void OnLoginStatusChanged(object sender, EventArgs e)
