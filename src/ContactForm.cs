@@ -92,6 +92,14 @@ namespace QuataVik
             base.OnFormClosed(e);
         }
 
+        /// <summary>While the pop-up shows, Escape is its own (its release hides it): the address book stays.</summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            return (keyData == Keys.Escape && SearchPopupShown()) || base.ProcessDialogKey(keyData);
+        }
+
+        private bool SearchPopupShown() { return _searchForm != null && _searchForm.Visible; }
+
         private void OpenDepartment(Department department)
         {
             _currentDepartment = department;
@@ -183,6 +191,11 @@ namespace QuataVik
                 return;
             }
             e.SuppressKeyPress = true;
+            if (SearchPopupShown())
+            {
+                // Left to the pop-up: its release adds the selected match.
+                return;
+            }
             HideSearchPopup();
             string searchTerm = textBoxSearch.Text == textBoxSearch.WaterMarkText ? "" : textBoxSearch.Text.Trim();
             if (searchTerm.Length == 0)
@@ -242,6 +255,9 @@ namespace QuataVik
                 // The pop-up marshals its search answers to its own handle; without one they are dropped.
                 IntPtr popupHandle = _searchForm.Handle;
                 _searchForm.SearchCompleted = (searchContent, editHwnd, showName, email) => AddChosen(new ContactMemberItem(showName ?? "", email ?? ""));
+                // The search box keeps the keys while the pop-up shows and once it hides (Mono moves the focus
+                // into a form shown without activation); the pop-up takes its keys through its hook.
+                _searchForm.VisibleChanged += (popup, args) => BeginInvoke(new Action(() => textBoxSearch.Focus()));
             }
             _searchForm.SearchContact(text, textBoxSearch.PointToScreen(new Point(0, textBoxSearch.Height)), textBoxSearch.Handle);
             if (text.Trim().Length == 0)

@@ -17,6 +17,12 @@ namespace QuataVik
 
         public event UpdateCompletedHandler updateCompletedHandler;
 
+        public Updater()
+        {
+            client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChangedEventHandler);
+            client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompletedHandler);
+        }
+
         public UpdateStatus StartUpdate()
         {
             if (downloading)
@@ -47,8 +53,6 @@ namespace QuataVik
                 {
                     File.Delete(lastestPackagePath);
                 }
-                client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChangedEventHandler);
-                client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadFileCompletedHandler);
                 client.DownloadFileAsync(new Uri(downloadUrl), lastestPackagePath);
             }
             catch (Exception e)

@@ -21,6 +21,7 @@ namespace OutlookHost
     {
         private IAddInEntryPoint _entry;
         private bool _shutDown;
+        private readonly KeyboardHooks _keyboardHooks = new KeyboardHooks();
 
         public string Account { get; private set; }
         public OutlookApplication Application { get; private set; }
@@ -41,6 +42,7 @@ namespace OutlookHost
         {
             Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Outlook\Options\Calendar").Close();
             var s = new HostSession { Account = string.IsNullOrEmpty(account) ? DefaultAccount() : account };
+            System.Windows.Forms.Application.AddMessageFilter(s._keyboardHooks);
             s.Application = new OutlookApplication(s.Account, lcid);
             s.Explorer = s.Application.OpenExplorer();
             s.Factory = new OutlookFactory();
@@ -82,6 +84,27 @@ namespace OutlookHost
             Explorer.RaiseClose();
             Safe.Run("OnShutdown", _entry.OnShutdown);
             foreach (RibbonBase r in Factory.GetRibbonFactory().Ribbons) r.Dispose();
+            System.Windows.Forms.Application.RemoveMessageFilter(_keyboardHooks);
+        }
+
+        /// <summary>Windows' part for the UI thread's keyboard hooks (WH_KEYBOARD, kept by libuser32.so):
+        /// each key press and release goes to them before the control gets it, and a non-zero answer
+        /// drops the key.</summary>
+        private class KeyboardHooks : IMessageFilter
+        {
+            private const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101;
+
+            [System.Runtime.InteropServices.DllImport("libuser32.so")]
+            private static extern IntPtr CallKeyboardHooks(IntPtr virtualKey, IntPtr keyData);
+
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg != WM_KEYDOWN && m.Msg != WM_KEYUP) return false;
+                // Bit 31 (transition) is set on a release only, and bit 30 (previous state) on it too.
+                long keyData = m.LParam.ToInt64() & 0x7FFFFFFF;
+                if (m.Msg == WM_KEYUP) keyData |= 0xC0000000L;
+                return CallKeyboardHooks(m.WParam, new IntPtr(keyData)) != IntPtr.Zero;
+            }
         }
 
         /// <summary>The first account of seed.json beside the exe, else user@example.com.</summary>

@@ -133,6 +133,18 @@ namespace QuataVik.Tests
 
         public static void Type(object form, string textBox, string text) { Run(() => Get<Control>(form, textBox).Text = text); }
 
+        /// <summary>Presses and releases a key on the control as the keyboard would: both messages go through
+        /// the UI thread's message loop (Mono's own queue).</summary>
+        public static void Key(Control target, Keys key)
+        {
+            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+            Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+            MethodInfo post = xplat.GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Single(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+            IntPtr hwnd = Run(() => target.Handle);
+            post.Invoke(null, new object[] { hwnd, Enum.ToObject(msg, 0x100), new IntPtr((int)key), new IntPtr(1) });
+            post.Invoke(null, new object[] { hwnd, Enum.ToObject(msg, 0x101), new IntPtr((int)key), new IntPtr(unchecked((int)0xC0000001)) });
+        }
+
         /// <summary>Lets the next synchronizer turn refresh at once instead of topping up to 60 s.</summary>
         public static void TurnDue()
         {

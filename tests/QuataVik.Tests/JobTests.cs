@@ -224,7 +224,7 @@ namespace QuataVik.Tests
             string ran = Path.Combine(Ui.Root, "updated.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(Ui.Package));
             string source = Path.ChangeExtension(Ui.Package, ".cs");
-            File.WriteAllText(source, "class P { static void Main(string[] a) { System.IO.File.WriteAllText(@\"" + ran + "\", string.Join(\" \", a)); } }");
+            File.WriteAllText(source, "class P { static void Main(string[] a) { System.IO.File.AppendAllText(@\"" + ran + "\", string.Join(\" \", a) + \"\\n\"); } }");
             Process.Start("mcs", "-out:" + Ui.Package + " " + source).WaitForExit();
 
             using (Session s = Session.Start(seed: store => store["latestVersion"] = ThisAddIn.GetAddInVersion()))
@@ -241,8 +241,13 @@ namespace QuataVik.Tests
                 Ui.Click(panel, "buttonCheckUpdate");
                 Assert.Contains(s.Text("Message_QuestionForDownloadTheLatestVersion"), Ui.Answer(DialogResult.Yes));
                 Assert.True(Ui.WaitUntil(() => File.Exists(ran), 30), "the package did not run");
-                Assert.Equal("/update", File.ReadAllText(ran));
                 Assert.True(Ui.WaitUntil(() => s.Balloon == s.Text("Message_UpdateComplete"), 10));
+                Assert.Equal("/update\n", File.ReadAllText(ran));
+                // A second update in the session downloads and runs the package once more, not twice.
+                Ui.Click(panel, "buttonCheckUpdate");
+                Assert.Contains(s.Text("Message_QuestionForDownloadTheLatestVersion"), Ui.Answer(DialogResult.Yes));
+                Assert.True(Ui.WaitUntil(() => File.ReadAllText(ran) == "/update\n/update\n", 30), "the package did not run again");
+                Assert.False(Ui.WaitUntil(() => File.ReadAllText(ran).Length > "/update\n/update\n".Length, 3), "the package ran twice");
                 Ui.Click(panel, "buttonCancel");
             }
         }
@@ -362,6 +367,44 @@ namespace QuataVik.Tests
                 Ui.Click(book, "buttonOK");
                 Assert.True(Ui.WaitUntil(() => !book.Visible, 10));
                 Assert.Equal("marcus.webb@example.com", meeting.Recipients.Join(1));
+            }
+        }
+
+        [Fact]
+        public void AddressBookPopUpTakesDownReturnAndEscapeThroughTheKeyboardHook()
+        {
+            using (Session s = Session.Start())
+            {
+                var mail = (OutlookMailItem)s.Folder("Drafts").Items.Add(Type.Missing);
+                var ribbon = Ui.Run(() => s.Host.CreateInspectorRibbon(s.Host.Application.Display(mail)));
+                Ui.Run(() => ribbon.PerformLoad());
+                Ui.Post(() => Ui.Get<Microsoft.Office.Tools.Ribbon.RibbonButton>(ribbon, "buttonContact").PerformClick());
+                ContactForm book = Ui.Form<ContactForm>();
+                Assert.True(Ui.WaitUntil(() => Rows(book, "listViewMember") == "Management, Engineering, Sales", 10));
+                WaterMarkTextBox search = Ui.Get<WaterMarkTextBox>(book, "textBoxSearch");
+                ContactSearchForm popup = null;
+                Func<string, bool> offers = rows => (popup = Ui.Get<ContactSearchForm>(book, "_searchForm")) != null && popup.Visible && Rows(popup, "listViewContact") == rows;
+                Func<string> selected = () => string.Join(", ", Ui.Get<ListView>(popup, "listViewContact").SelectedItems.Cast<ListViewItem>().Select(r => r.Text));
+
+                Ui.Run(() => { search.Focus(); search.Text = "han"; });
+                Assert.True(Ui.WaitUntil(() => offers("Hannah Berg, Grace Hansen") && selected() == "Hannah Berg", 10));
+                Ui.Key(search, Keys.Down);
+                Assert.True(Ui.WaitUntil(() => selected() == "Grace Hansen", 10));
+                Ui.Key(search, Keys.Return);
+                Assert.True(Ui.WaitUntil(() => Rows(book, "listViewSelected") == "Grace Hansen" && !popup.Visible, 10));
+                Assert.Equal("Management, Engineering, Sales", Rows(book, "listViewMember"));
+
+                Ui.Run(() => search.Text = "gra");
+                Assert.True(Ui.WaitUntil(() => offers("Grace Hansen"), 10));
+                Ui.Key(search, Keys.Escape);
+                Assert.True(Ui.WaitUntil(() => !popup.Visible, 10));
+                Assert.True(book.Visible);
+
+                Ui.Key(search, Keys.Return);
+                Assert.True(Ui.WaitUntil(() => Rows(book, "listViewMember") == "Grace Hansen", 10));
+                Ui.Key(search, Keys.Escape);
+                Assert.True(Ui.WaitUntil(() => !book.Visible, 10));
+                Assert.Equal("", mail.Recipients.Join(1));
             }
         }
 
