@@ -20,13 +20,7 @@ namespace QuataVik
 
         private void RefreshLanguage()
         {
-            foreach (Control control in this.Controls)
-            {
-                if (control is Label || control is Button)
-                {
-                    control.Text = Globals.ThisAddIn.GetResourceString(control.Text);
-                }
-            }
+            this.RefreshLabelAndButtonTexts();
         }
 
         protected override void OnVisibleChanged(EventArgs e)

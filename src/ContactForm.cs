@@ -58,13 +58,7 @@ namespace QuataVik
         private void RefreshLanguage()
         {
             this.Text = Globals.ThisAddIn.GetResourceString(this.Text);
-            foreach (Control control in this.Controls)
-            {
-                if (control is Label || control is Button)
-                {
-                    control.Text = Globals.ThisAddIn.GetResourceString(control.Text);
-                }
-            }
+            this.RefreshLabelAndButtonTexts();
             foreach (ColumnHeader columnHeader in listViewMember.Columns.Cast<ColumnHeader>().Concat(listViewSelected.Columns.Cast<ColumnHeader>()))
             {
                 columnHeader.Text = Globals.ThisAddIn.GetResourceString(columnHeader.Text);

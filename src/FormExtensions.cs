@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace QuataVik
 {
     /// <summary>
-    /// Extension forms of the OutlookUtil checks; both accept a null form (e.g. a collected
-    /// weakThis.Target).
+    /// Extension forms of the OutlookUtil checks, which accept a null form (e.g. a collected
+    /// weakThis.Target), and the forms' shared text lookup.
     /// </summary>
     public static class FormExtensions
     {
@@ -23,6 +23,21 @@ namespace QuataVik
         public static bool FormDisposed(this Form form)
         {
             return OutlookUtil.FormDisposed(form);
+        }
+
+        /// <summary>
+        /// The labels and buttons placed directly on the form hold resource keys as their text;
+        /// each takes the text of its key.
+        /// </summary>
+        public static void RefreshLabelAndButtonTexts(this Control form)
+        {
+            foreach (Control control in form.Controls)
+            {
+                if (control is Label || control is Button)
+                {
+                    control.Text = Globals.ThisAddIn.GetResourceString(control.Text);
+                }
+            }
         }
 
         /// <summary>

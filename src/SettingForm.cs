@@ -29,13 +29,7 @@ namespace QuataVik
 
         private void RefreshLanguage()
         {
-            foreach (Control control in this.Controls)
-            {
-                if (control is Label || control is Button)
-                {
-                    control.Text = Globals.ThisAddIn.GetResourceString(control.Text);
-                }
-            }
+            this.RefreshLabelAndButtonTexts();
         }
 
         protected override void OnParentChanged(EventArgs e)

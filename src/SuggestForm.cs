@@ -19,13 +19,7 @@ namespace QuataVik
         private void RefreshLanguage()
         {
             this.Text = Globals.ThisAddIn.GetResourceString(this.Text);
-            foreach (Control control in this.Controls)
-            {
-                if (control is Label || control is Button)
-                {
-                    control.Text = Globals.ThisAddIn.GetResourceString(control.Text);
-                }
-            }
+            this.RefreshLabelAndButtonTexts();
         }
 
         private void buttonBrowse_Click(object sender, EventArgs e)

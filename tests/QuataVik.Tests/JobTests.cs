@@ -142,8 +142,7 @@ namespace QuataVik.Tests
             using (Session s = Session.Start())
             {
                 var mail = (OutlookMailItem)s.Folder("Drafts").Items.Add(Type.Missing);
-                var ribbon = Ui.Run(() => s.Host.CreateInspectorRibbon(s.Host.Application.Display(mail)));
-                Ui.Run(() => ribbon.PerformLoad());
+                var ribbon = Display(s, mail);
                 var senders = Ui.Get<Microsoft.Office.Tools.Ribbon.RibbonDropDown>(ribbon, "alterMailListDropDown");
                 Assert.True(Ui.WaitUntil(() => senders.Visible && senders.Items.Count == 2, 10));
                 Assert.Equal(new[] { "user@example.com", "sales@example.com" }, senders.Items.Select(i => i.Label));
@@ -278,6 +277,22 @@ namespace QuataVik.Tests
             }
         }
 
+        /// <summary>Opens the item's window, as Outlook does, with its Minono ribbon loaded.</summary>
+        private static Microsoft.Office.Tools.Ribbon.RibbonBase Display(Session s, OutlookItem item)
+        {
+            var ribbon = Ui.Run(() => s.Host.CreateInspectorRibbon(s.Host.Application.Display(item)));
+            Ui.Run(() => ribbon.PerformLoad());
+            return ribbon;
+        }
+
+        /// <summary>Opens the item's window and clicks its ribbon's Address book.</summary>
+        private static ContactForm OpenAddressBook(Session s, OutlookItem item)
+        {
+            var ribbon = Display(s, item);
+            Ui.Post(() => Ui.Get<Microsoft.Office.Tools.Ribbon.RibbonButton>(ribbon, "buttonContact").PerformClick());
+            return Ui.Form<ContactForm>();
+        }
+
         private static string Rows(object form, string list)
         {
             return Ui.Run(() => string.Join(", ", Ui.Get<ListView>(form, list).Items.Cast<ListViewItem>().Select(r => r.Text)));
@@ -327,10 +342,7 @@ namespace QuataVik.Tests
 
                 var mail = (OutlookMailItem)s.Folder("Drafts").Items.Add(Type.Missing);
                 ((dynamic)mail.Recipients).Add("Olivia Chen <olivia.chen@example.com>");
-                var ribbon = Ui.Run(() => s.Host.CreateInspectorRibbon(s.Host.Application.Display(mail)));
-                Ui.Run(() => ribbon.PerformLoad());
-                Ui.Post(() => Ui.Get<Microsoft.Office.Tools.Ribbon.RibbonButton>(ribbon, "buttonContact").PerformClick());
-                book = Ui.Form<ContactForm>();
+                book = OpenAddressBook(s, mail);
                 Assert.True(Ui.WaitUntil(() => Rows(book, "listViewMember") == "Management, Engineering, Sales", 10));
                 Assert.Equal("Olivia Chen", Rows(book, "listViewSelected"));
                 Choose(book, "Sales", "Engineering");
@@ -355,10 +367,7 @@ namespace QuataVik.Tests
                 Assert.Equal("Olivia Chen <olivia.chen@example.com>; sales-team@example.com; liam.brooks@example.com; ravi.kumar@example.com", mail.Recipients.Join(1));
 
                 var meeting = (OutlookAppointmentItem)s.Folder("Calendar").Items.Add(Type.Missing);
-                ribbon = Ui.Run(() => s.Host.CreateInspectorRibbon(s.Host.Application.Display(meeting)));
-                Ui.Run(() => ribbon.PerformLoad());
-                Ui.Post(() => Ui.Get<Microsoft.Office.Tools.Ribbon.RibbonButton>(ribbon, "buttonContact").PerformClick());
-                book = Ui.Form<ContactForm>();
+                book = OpenAddressBook(s, meeting);
                 Assert.True(Ui.WaitUntil(() => Rows(book, "listViewMember") == "Management, Engineering, Sales", 10));
                 Open(book, "Management");
                 Assert.True(Ui.WaitUntil(() => Rows(book, "listViewMember") == "Olivia Chen(Liv), Marcus Webb(Marc)", 10));
@@ -376,10 +385,7 @@ namespace QuataVik.Tests
             using (Session s = Session.Start())
             {
                 var mail = (OutlookMailItem)s.Folder("Drafts").Items.Add(Type.Missing);
-                var ribbon = Ui.Run(() => s.Host.CreateInspectorRibbon(s.Host.Application.Display(mail)));
-                Ui.Run(() => ribbon.PerformLoad());
-                Ui.Post(() => Ui.Get<Microsoft.Office.Tools.Ribbon.RibbonButton>(ribbon, "buttonContact").PerformClick());
-                ContactForm book = Ui.Form<ContactForm>();
+                ContactForm book = OpenAddressBook(s, mail);
                 Assert.True(Ui.WaitUntil(() => Rows(book, "listViewMember") == "Management, Engineering, Sales", 10));
                 WaterMarkTextBox search = Ui.Get<WaterMarkTextBox>(book, "textBoxSearch");
                 ContactSearchForm popup = null;
