@@ -73,9 +73,9 @@ namespace QuataVik
         //Send 发送消息
         public bool SendMessage(string str)
         {
-            // A set error event means the channel has failed. Note that WaitOne consumes the
-            // signal, so that one error is not reported to the watcher.
-            if (_errorEvent.WaitOne(1) == false)
+            // Sends fail while the client is stopped and once a worker has ended on a channel
+            // error; the error event is left to the watcher, which reports it.
+            if (!_exit && _reader != null && _reader.IsAlive && _writer.IsAlive && _dispatcher.IsAlive)
             {
                 var msg = new NamedPipeMessage();
                 msg.PackMessage(str);
@@ -100,7 +100,7 @@ namespace QuataVik
 
                 if ((int)_hPipe != PipeNative.INVALID_HANDLE_VALUE)
                 {
-                    Trace.WriteLine("The named pipe, {0}, is connected.", _serverName);
+                    Trace.WriteLine(string.Format("The named pipe, {0}, is connected.", _serverName));
                     // Byte mode, since frames are rebuilt from the byte stream by the queue rather
                     // than by pipe message boundaries.
                     PipeMode dwMode = PipeMode.PIPE_TYPE_BYTE;
@@ -116,13 +116,14 @@ namespace QuataVik
                     }
                     else
                     {
+                        PipeNative.CloseHandle(_hPipe);
                         Thread.Sleep(50);
                     }
                 }
                 else
                 {
                     uint pipeError = PipeNative.GetLastError();
-                    if (pipeError != PipeNative.ERROR_PIPE_BUSY || !PipeNative.WaitNamedPipe(_serverName, 5000))
+                    if (napCount == 0 || pipeError != PipeNative.ERROR_PIPE_BUSY || !PipeNative.WaitNamedPipe(_serverName, 5000))
                     {
                         if (napCount == 0)
                         {
@@ -146,6 +147,7 @@ namespace QuataVik
             _exit = true;
             PipeNative.DisconnectNamedPipe(_hPipe);
             PipeNative.CloseHandle(_hPipe);
+            _hPipe = new IntPtr(PipeNative.INVALID_HANDLE_VALUE);
         }
 
         //Worker操作
@@ -341,9 +343,9 @@ namespace QuataVik
                 {
                     return;
                 }
-                // The loop also ends when StopClient sets _exit, so after a stop no later errors
-                // are reported.
-                while (!_exit && _runWatcher)
+                // The loop runs until ExitClient, across StopClient and StartClient; errors
+                // signalled while the client is stopped are not reported.
+                while (_runWatcher)
                 {
                     //监视
                     if (_errorEvent.WaitOne(500))

@@ -177,7 +177,7 @@ namespace QuataVik
             {
                 byte[] intBytes = new byte[NamedPipeMessage.MESSAGELENTHBYTES];
                 Array.Copy(bytes, offset, intBytes, 0, NamedPipeMessage.MESSAGELENTHBYTES);
-                return BitConverter.ToInt32(intBytes, 0);
+                return BitConverter.ToInt32(flip(intBytes), 0);
             }
             return -1;
         }

@@ -83,7 +83,7 @@ namespace QuataVik
             downloading = false;
             progressPercentageCache = 0;
             System.Diagnostics.Trace.WriteLine(string.Format("download file completed cancel:{0}", e.Cancelled));
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 using (Process lastestPackageProcess = new Process())
                 {

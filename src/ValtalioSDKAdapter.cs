@@ -839,6 +839,7 @@ namespace QuataVik
             if (this._namedPipeClient != null)
             {
                 this._namedPipeClient.ExitClient();
+                this._namedPipeClient = null;
             }
             this.CheckAndCloseServerProcess();
             return true;
@@ -872,7 +873,11 @@ namespace QuataVik
 
                 if (timer == 5)
                 {
-                    processes[0].Kill();
+                    foreach (Process process in processes)
+                    {
+                        process.Kill();
+                        process.WaitForExit();
+                    }
                     break;
                 }
                 Thread.Sleep(100);

@@ -1,7 +1,9 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -247,6 +249,9 @@ namespace QuataVik.Tests
                 Assert.Contains(s.Text("Message_QuestionForDownloadTheLatestVersion"), Ui.Answer(DialogResult.Yes));
                 Assert.True(Ui.WaitUntil(() => File.ReadAllText(ran) == "/update\n/update\n", 30), "the package did not run again");
                 Assert.False(Ui.WaitUntil(() => File.ReadAllText(ran).Length > "/update\n/update\n".Length, 3), "the package ran twice");
+                // A download that failed runs nothing.
+                Ui.Run(() => Ui.Call(Ui.Get(s.Model, "updater"), "DownloadFileCompletedHandler", null, new AsyncCompletedEventArgs(new WebException("refused"), false, null)));
+                Assert.Equal("/update\n/update\n", File.ReadAllText(ran));
                 Ui.Click(panel, "buttonCancel");
             }
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO.Pipes;
+using System.Threading;
 using QuataVik;
 using Xunit;
 
@@ -28,6 +30,45 @@ namespace QuataVik.Tests
             queue.PushTail(second, second.Length);
             Assert.Equal(1, queue.PopAll(ref messages));
             Assert.Equal(body, messages[0].UnpackMessage());
+        }
+    }
+
+    public class PipeClientTests
+    {
+        [Fact]
+        public void AChannelErrorAfterAReconnectIsReportedAndLaterSendsFail()
+        {
+            string name = "QuataVikTest_" + Guid.NewGuid().ToString("N");
+            int errors = 0;
+            NamedPipeClient client = new NamedPipeClient(@"\\.\pipe\" + name);
+            client.ErrorHandler += error => Interlocked.Increment(ref errors);
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    using (NamedPipeServerStream server = new NamedPipeServerStream(name, PipeDirection.InOut, 1))
+                    {
+                        client.StartClient();
+                        server.WaitForConnection();
+                        Assert.True(client.SendMessage("{}"));
+                        if (i == 0)
+                        {
+                            client.StopClient();
+                            Thread.Sleep(1000);
+                        }
+                    }
+                }
+                // The server has gone: the watcher reports it once, and sends fail.
+                Assert.True(SpinWait.SpinUntil(() => errors == 1, 5000), "the error was not reported");
+                Assert.False(client.SendMessage("{}"));
+                Thread.Sleep(1000);
+                Assert.Equal(1, errors);
+            }
+            finally
+            {
+                client.StopClient();
+                client.ExitClient();
+            }
         }
     }
 }
