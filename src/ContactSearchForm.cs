@@ -234,6 +234,7 @@ namespace QuataVik
             _timerSearchDelay.Stop();
             _timerHideDelay.Stop();
             UninstallHook();
+            base.OnFormClosed(e);
         }
 
         private void StopSearch()

@@ -69,8 +69,10 @@ namespace QuataVik {
         /// </summary>
         private void RemoveAllButtons() {
             if (_buttons != null) {
-                foreach (var button in _buttons)
+                foreach (var button in _buttons) {
                     this.flowLayoutPanel.Controls.Remove(button);
+                    button.Dispose();
+                }
                 _buttons.Clear();
             } else {
                 _buttons = new List<Button>(0);
@@ -132,6 +134,7 @@ namespace QuataVik {
         /// Every resize recreates all buttons.
         /// </summary>
         protected override void OnResize(EventArgs e) {
+            base.OnResize(e);
             RefreshButtons();
         }
 

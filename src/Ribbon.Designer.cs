@@ -126,6 +126,10 @@ namespace QuataVik
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                Globals.ThisAddIn.GlobalData.LoginStatusChanged -= this.OnLoginStatusChanged;
+            }
             base.Dispose(disposing);
         }
 
@@ -364,6 +368,10 @@ namespace QuataVik
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                Globals.ThisAddIn.GlobalData.LoginStatusChanged -= this.DoLoginStatusChanged;
             }
             base.Dispose(disposing);
         }

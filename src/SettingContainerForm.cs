@@ -161,6 +161,14 @@ namespace QuataVik
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                loginForm.Dispose();
+                if (authCodeLoginForm != null)
+                {
+                    authCodeLoginForm.Dispose();
+                }
+            }
             base.Dispose(disposing);
         }
 

@@ -154,6 +154,9 @@ namespace QuataVik.Tests
                 Ui.Run(() => senders.PerformSelect(0));
                 Assert.Equal("user@example.com", mail.SentOnBehalfOfName);
                 Assert.ThrowsAny<Exception>(() => mail.PropertyAccessor.GetProperty(OutlookUtil.PS_INTERNET_HEADERS));
+                // Once its window is closed, the ribbon is left alone when the sign-in state changes.
+                Ui.Run(() => ((OutlookInspector)ribbon.Context).RaiseClose());
+                Assert.True(Ui.Run(() => { s.Model.Logined = true; return senders.Visible; }));
             }
         }
 

@@ -175,7 +175,9 @@ namespace QuataVik.Tests
                     form.Show();
                     var departments = new List<Department> { new Department { id = "", name = "Top" }, new Department { id = "eng", name = "Engineering" }, new Department { id = "eng-platform", name = "Platform" } };
                     path.Departments = departments.Take(2).ToList();
+                    List<Button> old = path.Controls[0].Controls.Cast<Button>().ToList();
                     path.Departments = departments;
+                    Assert.True(old.All(b => b.IsDisposed));
                     List<Button> buttons = path.Controls[0].Controls.Cast<Button>().ToList();
                     Assert.Equal(new[] { "＞ Top", "＞ Engineering", "＞ Platform" }, buttons.Select(b => b.Text));
                     string clicked = null;
