@@ -327,8 +327,12 @@ namespace QuataVik
                 NON_USER_DEFINE_FOLDER_CHECKED = true;
             }
 
-            // When no account matches the user name, account is null and the next line throws.
+            // When no account matches the user name, there are no mail folders to list.
             Account account = GetUserAccount(Globals.ThisAddIn.GlobalData.UserName);
+            if (account == null)
+            {
+                return new List<Outlook.Folder>();
+            }
 
             Outlook.Folder rootFolder = account.DeliveryStore.GetRootFolder() as Outlook.Folder;
 
@@ -492,7 +496,7 @@ namespace QuataVik
             // characters.
             string version = ThisAddIn.GetAppicationVersion().Substring(0, 4);
             string registKey = string.Format($"Software\\Microsoft\\Office\\{version}\\Outlook\\Options\\Calendar");
-            RegistryKey register = Registry.CurrentUser.OpenSubKey(registKey, true);
+            RegistryKey register = Registry.CurrentUser.CreateSubKey(registKey);
             // Keeps the current value so the finally block can put it back. A missing value counts
             // as 0, and that 0 is written back as a DWORD afterwards.
             int oldValue = (int)register.GetValue("ExtractOrganizedMeetings", 0);
@@ -556,12 +560,11 @@ namespace QuataVik
                 if (item != null && OutlookUtil.CompareFolders(folder, Globals.ThisAddIn.Application.Session
                        .GetDefaultFolder(OlDefaultFolders.olFolderCalendar)) != 0)
                 {
-                    // Move returns the copy in the new folder. The original is then deleted, and
-                    // the returned copy is the one handled from here on.
+                    // Move returns the item in the new folder. The original is gone with the move,
+                    // and the returned item is the one handled from here on.
                     AppointmentItem newItem = item.Move(folder) as AppointmentItem;
                     if (newItem != null)
                     {
-                        item.Delete();
                         item = newItem;
                         // After the move, a meeting's subject is cut at the first colon. For
                         // example, "X: Review" becomes " Review" with the leading space kept. A

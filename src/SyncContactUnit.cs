@@ -219,7 +219,7 @@ namespace QuataVik
                     _initedCount -= delObjs.Count;
                     foreach (var deleteItem in delObjs)
                     {
-                        (deleteItem as Microsoft.Office.Interop.Outlook.ContactItem).Delete();
+                        ((dynamic)deleteItem).Delete();
                     }
                     // This adds the batch to the start index, capped at the folder size. With 120
                     // items and a batch size of 50, the passes end at 50, 100 and 120.
@@ -538,7 +538,7 @@ namespace QuataVik
                 Trace.WriteLine("begin to upload contact leftCount:" + _needToAddServer.Count.ToString());
                 Outlook.ContactItem item = _needToAddServer[0];
                 _needToAddServer.RemoveAt(0);
-                if (!AddContactToServer(item))
+                if (OutlookUtil.ContactItemIsRemoved(ref item) || !AddContactToServer(item))
                 {
                     AddContactsToServer();
                 }
@@ -592,9 +592,11 @@ namespace QuataVik
                                         return;
                                     }
                                     // The item may have been removed while the request was
-                                    // pending. The reference is refreshed through ref.
+                                    // pending. The reference is refreshed through ref, and the
+                                    // chain goes on with the next item.
                                     if (OutlookUtil.ContactItemIsRemoved(ref item))
                                     {
+                                        AddContactsToServer();
                                         return;
                                     }
                                     RefreshContactFolder();

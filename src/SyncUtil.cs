@@ -217,7 +217,7 @@ namespace QuataVik
                                 File.WriteAllLines(path, newLines);
                                 newIcsLocalPaths.Add(path);
                             }
-                            vTimeZoneEndIndex = veventEndIndex = veventBeginIndex = veventAttendeesBeginIndex = veventRecurringBeginIndex = -1;
+                            veventEndIndex = veventBeginIndex = veventAttendeesBeginIndex = veventRecurringBeginIndex = -1;
                         }
                     }
                     File.WriteAllLines(icsLocalPath, lines);
@@ -369,6 +369,12 @@ namespace QuataVik
                         string[] lines = File.ReadAllLines(path);
                         foreach (Outlook.Exception exception in recurrencePattern.Exceptions)
                         {
+                            // a deleted occurrence has no appointment to read
+                            if (exception.Deleted)
+                            {
+                                continue;
+                            }
+
                             // replace the matching event in the outlook native ics with the exception's event
                             string tempFilePath = outlookFolderName + Guid.NewGuid().ToString() + ".ics";
                             exception.AppointmentItem.SaveAs(tempFilePath, OlSaveAsType.olICal);
@@ -481,7 +487,12 @@ namespace QuataVik
                             else if (sequence == -1 && line.IndexOf("SEQUENCE:") == 0)
                             {
                                 sequence = int.Parse(line.Substring("SEQUENCE:".Length));
-                                if (sequence > 0)
+                                // a later event with the same sequence cannot be told apart, so it is left out
+                                if (attendeelines.ContainsKey(sequence))
+                                {
+                                    sequence = 0;
+                                }
+                                else if (sequence > 0)
                                 {
                                     attendeelines.Add(sequence, new List<string>());
                                 }
@@ -491,21 +502,9 @@ namespace QuataVik
                                 if (sequence > 0)
                                 {
                                     StringBuilder stringBuilder = new StringBuilder(line);
-                                    if (i + 1 < lines.Length)
+                                    for (int j = i + 1; j < lines.Length && (lines[j].IndexOf('\t') == 0 || lines[j].Length == 0); ++j)
                                     {
-                                        line = lines[i + 1];
-                                        if (line.IndexOf('\t') == 0)
-                                        {
-                                            stringBuilder.Append(line.Trim());
-                                        }
-                                        else if (line.Length == 0)
-                                        {
-                                            line = lines[i + 2];
-                                            if (line.IndexOf('\t') == 0)
-                                            {
-                                                stringBuilder.Append(line.Trim());
-                                            }
-                                        }
+                                        stringBuilder.Append(lines[j].Trim());
                                     }
 
                                     attendeelines[sequence].Add(stringBuilder.ToString());
@@ -544,6 +543,12 @@ namespace QuataVik
                         // ical standard just allow the one exception,we could not use long ics to store the attendeelines
                         foreach (Outlook.Exception item3 in pattern.Exceptions)
                         {
+                            // a deleted occurrence is no event in the ics and has no appointment to read
+                            if (item3.Deleted)
+                            {
+                                continue;
+                            }
+
                             if (attendeelines.Keys.Count == 0)
                             {
                                 break;

@@ -420,6 +420,12 @@ namespace QuataVik.Tests
             return property == null ? "" : (string)property.Value;
         }
 
+        private static bool WaitsForAddAnswer(OutlookItem item)
+        {
+            dynamic property = ((dynamic)item.UserProperties).Find("action", null);
+            return property != null && (int)property.Value == (int)OutlookNativeItemAction.Action_WaitAddCB;
+        }
+
         private static T Item<T>(OutlookFolder folder, Func<T, bool> which) where T : OutlookItem
         {
             return folder == null ? null : folder.Items.Snapshot().OfType<T>().FirstOrDefault(which);
@@ -438,7 +444,12 @@ namespace QuataVik.Tests
         [Fact]
         public void ContactFolderIsFilledFromTheServiceAndChangesGoBothWays()
         {
-            using (Session s = Session.Start())
+            // A mail left in the folder is no contact: initialisation clears it out and fills the folder all the same.
+            using (Session s = Session.Start(prepare: host =>
+            {
+                var synced = (OutlookFolder)((dynamic)host.Application.Session.Folders.Snapshot()[0].Folders).Add("MinonoContact[user@example.com]", 10);
+                ((OutlookItem)synced.Items.Add(0)).Save();
+            }))
             {
                 Func<OutlookFolder> folder = () => s.Folder("MinonoContact[user@example.com]");
                 Func<string, JToken> stored = name => s.Account()["contacts"].FirstOrDefault(c => (string)c["name"] == name);
@@ -461,11 +472,25 @@ namespace QuataVik.Tests
                 Ui.Run(() => Item<OutlookContactItem>(folder(), c => c.FullName == "Maria Gomez").Delete());
                 Assert.True(Ui.WaitUntil(() => stored("Maria Gomez") == null, 10));
 
-                Ui.Run(() => NewContact(folder(), "Sam Rivera", "sam.rivera@example.org"));
                 s.Edit(store => ((JArray)store["accounts"][0]["contacts"]).Add(JObject.FromObject(new
                 {
                     itemId = "contact-900", rid = 900, name = "Kim Park", firstName = "Kim", lastName = "Park", email = "kim.park@example.org", externs = new object[0]
                 })));
+                Ui.Run(() =>
+                {
+                    NewContact(folder(), "Dana Cole", "dana.cole@example.org");
+                    NewContact(folder(), "Eli Hart", "eli.hart@example.org");
+                    NewContact(folder(), "Sam Rivera", "sam.rivera@example.org");
+                });
+                // Dana is deleted while her upload waits for its answer, Eli while he waits his turn: Sam's upload goes on.
+                Assert.True(WaitTurns(() =>
+                {
+                    OutlookContactItem dana = Item<OutlookContactItem>(folder(), c => c.FullName == "Dana Cole");
+                    if (dana == null || !WaitsForAddAnswer(dana)) return false;
+                    dana.Delete();
+                    Item<OutlookContactItem>(folder(), c => c.FullName == "Eli Hart").Delete();
+                    return true;
+                }, 150));
                 Func<OutlookContactItem> sam = () => Item<OutlookContactItem>(folder(), c => c.FullName == "Sam Rivera");
                 Assert.True(WaitTurns(() => stored("Sam Rivera") != null && Rid(sam()) != "" && Item<OutlookContactItem>(folder(), c => c.FullName == "Kim Park") != null, 150));
                 Assert.Equal((string)stored("Sam Rivera")["itemId"], Rid(sam()));
@@ -477,7 +502,14 @@ namespace QuataVik.Tests
         [Fact]
         public void CalendarIsUploadedAsIcsAndDownloadedAndDeletionsGoBothWays()
         {
-            using (Session s = Session.Start())
+            // A meeting request in the shared calendar: it goes through the default calendar into the shared folder.
+            using (Session s = Session.Start(seed: store => ((JArray)store["accounts"][0]["calendars"]).Add(JObject.FromObject(new
+            {
+                itemId = "seed-review-0001@example.com", rid = 203, folderId = "team-calendar",
+                ics = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nMETHOD:REQUEST\r\nBEGIN:VEVENT\r\nUID:seed-review-0001@example.com\r\nDTSTART:20271012T130000Z\r\n"
+                    + "DTEND:20271012T140000Z\r\nSUMMARY:Design review\r\nORGANIZER;CN=\"Olivia Chen\":mailto:olivia.chen@example.com\r\n"
+                    + "ATTENDEE;CN=\"User\";ROLE=REQ-PARTICIPANT:mailto:user@example.com\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"
+            }))))
             {
                 OutlookFolder calendar = s.Folder("Calendar");
                 Func<string, JToken> stored = subject => s.Account()["calendars"].FirstOrDefault(c => ((string)c["ics"]).Contains("SUMMARY:" + subject + "\r\n"));
@@ -505,7 +537,9 @@ namespace QuataVik.Tests
                 Assert.True(WaitTurns(() => local("Quarterly planning") != null && local("Budget review") == null && team() != null, 90));
                 Assert.Equal("seed-planning-0001@example.com", Rid(local("Quarterly planning")));
                 Assert.Equal("Room 4.01", local("Quarterly planning").Location);
-                Assert.True(WaitTurns(() => Item<OutlookAppointmentItem>(team(), a => a.Subject == "Team offsite") != null, 150));
+                Func<OutlookAppointmentItem> review = () => Item<OutlookAppointmentItem>(team(), a => a.Subject == "Design review");
+                Assert.True(WaitTurns(() => Item<OutlookAppointmentItem>(team(), a => a.Subject == "Team offsite") != null && review() != null, 150));
+                Assert.Equal("seed-review-0001@example.com", Ui.Run(() => Rid(review())));
                 Assert.Null(local("Standup"));
             }
         }

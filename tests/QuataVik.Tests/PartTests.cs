@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using OutlookHost;
 using Xunit;
 using static QuataVik.BLKeyValueFlag;
@@ -125,6 +126,69 @@ namespace QuataVik.Tests
                 @"\\user@example.com\Sent Items SENT", @"\\user@example.com\Drafts DRAFTS", @"\\user@example.com\Junk E-mail JUNK",
                 @"\\user@example.com\Projects UserDefine", @"\\user@example.com\Projects\2024 UserDefine"
             }, found);
+            // Signed in as an account the mail client does not hold: there are no mail folders to list.
+            int none = Ui.Run(() =>
+            {
+                string user = _s.Model.UserName;
+                _s.Model.UserName = "nobody@example.com";
+                try { return ((IEnumerable)typeof(OutlookUtil).GetMethod("AllCurrentMailFolders").Invoke(null, null)).Cast<object>().Count(); }
+                finally { _s.Model.UserName = user; }
+            });
+            Assert.Equal(0, none);
+        }
+    }
+
+    [Collection("add-in")]
+    public class CalendarImportTests : IClassFixture<SignedIn>
+    {
+        private readonly Session _s;
+
+        public CalendarImportTests(SignedIn signedIn) { _s = signedIn.Session; }
+
+        private static string Ics(IEnumerable<string> lines)
+        {
+            string path = Path.Combine(Ui.Root, Guid.NewGuid().ToString("N") + ".ics");
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        [Fact]
+        public void EachExceptionOfAServerIcsGetsAFileOfItsOwnWithTheTimeZone()
+        {
+            string[] header = { "BEGIN:VCALENDAR", "VERSION:2.0", "METHOD:PUBLISH" }, zone = { "BEGIN:VTIMEZONE", "TZID:Europe/Berlin", "END:VTIMEZONE" }, end = { "END:VCALENDAR" };
+            string[] master = { "BEGIN:VEVENT", "UID:weekly@example.com", "RRULE:FREQ=WEEKLY;COUNT=4", "END:VEVENT" };
+            string[] moved = { "BEGIN:VEVENT", "UID:weekly@example.com", "RECURRENCE-ID;TZID=Europe/Berlin:20270111T090000", "END:VEVENT" };
+            string[] movedAgain = { "BEGIN:VEVENT", "UID:weekly@example.com", "RECURRENCE-ID;TZID=Europe/Berlin:20270118T090000", "END:VEVENT" };
+            var paths = new List<string>();
+            SyncUtil.FormatICSFromServer(Ics(header.Concat(zone).Concat(master).Concat(moved).Concat(movedAgain).Concat(end)), paths);
+            Assert.Equal(3, paths.Count);
+            string[] head = header.Concat(new[] { "X-MS-OLK-FORCEINSPECTOROPEN:TRUE" }).Concat(zone).ToArray();
+            Assert.Equal(head.Concat(moved).Concat(end), File.ReadAllLines(paths[0]));
+            Assert.Equal(head.Concat(movedAgain).Concat(end), File.ReadAllLines(paths[1]));
+        }
+
+        [Fact]
+        public void AServerIcsIsImportedWhereTheMailClientHasNoCalendarOptionsYet()
+        {
+            const string options = @"Software\Microsoft\Office\16.0\Outlook\Options\Calendar";
+            string ics = Ics(new[] { "BEGIN:VCALENDAR", "VERSION:2.0", "METHOD:PUBLISH", "BEGIN:VEVENT", "UID:import-0001@example.com",
+                "DTSTART:20271101T090000Z", "DTEND:20271101T100000Z", "SUMMARY:Import check", "END:VEVENT", "END:VCALENDAR" });
+            OutlookFolder calendar = _s.Folder("Calendar");
+            object item;
+            try
+            {
+                item = Ui.Run(() =>
+                {
+                    Registry.CurrentUser.DeleteSubKeyTree(options, false);
+                    return typeof(OutlookUtil).GetMethod("LoadICS").Invoke(null, new object[] { ics, calendar, true });
+                });
+            }
+            finally
+            {
+                Registry.CurrentUser.CreateSubKey(options).Close();
+            }
+            Assert.Equal("Import check", ((OutlookAppointmentItem)item).Subject);
+            Assert.Contains(item, calendar.Items.Snapshot().Cast<object>());
         }
     }
 

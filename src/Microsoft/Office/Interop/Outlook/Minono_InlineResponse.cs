@@ -22,7 +22,8 @@ namespace Microsoft.Office.Interop.Outlook
 
     /// <summary>
     /// A single exception to a recurring appointment. OriginalDate is the start of the occurrence
-    /// it replaces.
+    /// it replaces. Deleted is true for an occurrence that was deleted, whose AppointmentItem
+    /// cannot be read.
     /// </summary>
     [ComImport, TypeIdentifier, Guid("0006304D-0000-0000-C000-000000000046")]
     public interface Exception
@@ -32,6 +33,13 @@ namespace Microsoft.Office.Interop.Outlook
         {
             [return: MarshalAs(UnmanagedType.Interface)]
             [MethodImpl (MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(8193)]
+            get;
+        }
+
+        [DispId(8194)]
+        bool Deleted
+        {
+            [MethodImpl (MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(8194)]
             get;
         }
 
