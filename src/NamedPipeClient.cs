@@ -154,8 +154,9 @@ namespace QuataVik
         protected void CreateWorkers()
         {
             // Old workers must have joined before _exit is cleared, or they would keep running
-            // beside the new ones.
+            // beside the new ones. An error they signalled belongs to the old channel.
             ReleaseWorkers(); //先停止现有的
+            _errorEvent.Reset();
             _exit = false; //设置运行状态（退出标记位置False）
 
 
