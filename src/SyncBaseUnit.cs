@@ -27,7 +27,7 @@ namespace QuataVik
         protected static object RECEIVEDTIMELOCK = new object();
         protected static readonly int IterationMaxCount = 500;
         //当天空闲时间超过这个配置值，会重置dt，表示的是，一天开始了。
-        protected static readonly int CheckWindowsDepartmentTime = 2000;
+        protected static readonly int TimeSliceMilliseconds = 2000;
         protected DateTime dtChecker = DateTime.Now;
 
         public virtual void ClearSyncData()
@@ -125,11 +125,11 @@ namespace QuataVik
             dtChecker = DateTime.Now;
         }
 
-        public bool OutOfDepartmentTime()
+        public bool OutOfTimeSlice()
         {
             // True once more than 2000 ms have passed since the last reset, and restarts the timer
             // so the next check measures from now.
-            if ((DateTime.Now - dtChecker).TotalMilliseconds > CheckWindowsDepartmentTime)
+            if ((DateTime.Now - dtChecker).TotalMilliseconds > TimeSliceMilliseconds)
             {
                 ResetDtChecker();
                 return true;

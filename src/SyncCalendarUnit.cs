@@ -125,7 +125,6 @@ namespace QuataVik
                     var enumerator = dicFolder.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
-                        var key = enumerator.Current.Key;
                         var folder = enumerator.Current.Value;
                         HolderData holderData = CreateFolderFromInformation(folder.name, Globals.ThisAddIn.GlobalData.UserName, folder);
                         if (holderData != null)
@@ -179,15 +178,15 @@ namespace QuataVik
             string filter = onlySelf ? Globals.ThisAddIn.GlobalData.UserName : "Minono";
             HashSet<string> exist = new HashSet<string>();
 
-            Folders folderss = Globals.ThisAddIn.Application.Session.Folders;
-            foreach (MAPIFolder folders in folderss)
+            Folders rootFolders = Globals.ThisAddIn.Application.Session.Folders;
+            foreach (MAPIFolder rootFolder in rootFolders)
             {
                 try
                 {
-                    if (folders.DefaultItemType == OlItemType.olMailItem)
+                    if (rootFolder.DefaultItemType == OlItemType.olMailItem)
                     {
-                        Folders folders2 = folders.Folders;
-                        foreach (MAPIFolder folder in folders2)
+                        Folders subFolders = rootFolder.Folders;
+                        foreach (MAPIFolder folder in subFolders)
                         {
                             if (folder.DefaultItemType == OlItemType.olAppointmentItem && !exist.Contains(folder.EntryID) && folder.Name.Contains(filter))
                             {
@@ -583,7 +582,7 @@ namespace QuataVik
             Dictionary<string, Calendar> dicCalendarFromServer = new Dictionary<string, Calendar>();
             foreach (Calendar calendar in calendarsWithReset)
             {
-                if (OutOfDepartmentTime() && OutlookUtil.isOutlookActive())
+                if (OutOfTimeSlice() && OutlookUtil.isOutlookActive())
                 {
                     Trace.WriteLine("self calendar sync is interrupted");
                     return;
@@ -603,7 +602,7 @@ namespace QuataVik
             bool calendarAdd = false;
             foreach (AppointmentItem item in holderData._ItemsFromOutlook)
             {
-                if (OutOfDepartmentTime() && OutlookUtil.isOutlookActive())
+                if (OutOfTimeSlice() && OutlookUtil.isOutlookActive())
                 {
                     Trace.WriteLine("self calendar sync is interrupted");
                     return;
@@ -701,7 +700,7 @@ namespace QuataVik
             Dictionary<string, Calendar> dicCalendarFromServer = new Dictionary<string, Calendar>();
             foreach (Calendar calendar in calendarsWithReset)
             {
-                if (OutOfDepartmentTime() && OutlookUtil.isOutlookActive())
+                if (OutOfTimeSlice() && OutlookUtil.isOutlookActive())
                 {
                     Trace.WriteLine("[SyncCalendarWithResetForShareCalendar] shared calendar sync is interrupted");
                     return;
@@ -720,7 +719,7 @@ namespace QuataVik
             Dictionary<string, AppointmentItem> itemsAlreadyChecked = new Dictionary<string, AppointmentItem>();
             foreach (AppointmentItem item in holderData._ItemsFromOutlook)
             {
-                if (OutOfDepartmentTime() && OutlookUtil.isOutlookActive())
+                if (OutOfTimeSlice() && OutlookUtil.isOutlookActive())
                 {
                     Trace.WriteLine("[SyncCalendarWithResetForShareCalendar] shared calendar sync is interrupted");
                     return;

@@ -254,9 +254,7 @@ namespace QuataVik
             // Any earlier subscription is cancelled before the new id is written back through ref.
             Globals.ThisAddIn.SDKAdapter.UnsubscribeContact(_contactSubId);
             Globals.ThisAddIn.SDKAdapter.SubscribeContact(Globals.ThisAddIn.GlobalData.UserName, "all", 0UL, true, new ContactDelegate(answer => {
-                WeakReference weakControl = weakThis;
-                SyncContactUnit SyncContactUnitThis = weakControl.Target as SyncContactUnit;
-                if (SyncContactUnitThis == null)
+                if (weakThis.Target as SyncContactUnit == null)
                 {
                     return;
                 }
@@ -575,9 +573,7 @@ namespace QuataVik
                     if(Globals.ThisAddIn.SDKAdapter.AddContact(Globals.ThisAddIn.GlobalData.UserName, contact, new AddContactDelegate(
                         answer =>
                         {
-                            WeakReference weakControl = weakThis;
-                            SyncContactUnit SyncContactUnitThis = weakControl.Target as SyncContactUnit;
-                            if (SyncContactUnitThis == null)
+                            if (weakThis.Target as SyncContactUnit == null)
                             {
                                 return;
                             }
@@ -678,9 +674,7 @@ namespace QuataVik
                     if(Globals.ThisAddIn.SDKAdapter.UpdateContact(Globals.ThisAddIn.GlobalData.UserName, contact, new UpdateContactDelegate(
                         answer =>
                         {
-                            WeakReference weakControl = weakThis;
-                            SyncContactUnit SyncContactUnitThis = weakControl.Target as SyncContactUnit;
-                            if (SyncContactUnitThis == null)
+                            if (weakThis.Target as SyncContactUnit == null)
                             {
                                 return;
                             }
@@ -753,9 +747,7 @@ namespace QuataVik
                 Globals.ThisAddIn.SDKAdapter.DeleteContact(Globals.ThisAddIn.GlobalData.UserName, contact, new DeleteContactDelegate(
                     answer =>
                     {
-                        WeakReference weakControl = weakThis;
-                        SyncContactUnit SyncContactUnitThis = weakControl.Target as SyncContactUnit;
-                        if (SyncContactUnitThis == null)
+                        if (weakThis.Target as SyncContactUnit == null)
                         {
                             return;
                         }
@@ -802,8 +794,7 @@ namespace QuataVik
             // until a later scan runs to the end.
             if (OutlookUtil.isOutlookActive())
             {
-                // A multi-line comment above already explains _scanCompleted. An early return
-                // leaves the current position unchanged.
+                // An early return leaves the current position unchanged.
                 Trace.WriteLine("ScanContact return because of OutlookActive");
                 return;
             }
@@ -837,7 +828,7 @@ namespace QuataVik
                             if (action == OutlookNativeItemAction.Action_None || action == OutlookNativeItemAction.Action_Add)
                             {
                                 Trace.WriteLine("need to add server name:" + contactItem.FullName + " email:" + contactItem.Email1Address);
-                                _needToAddServer.Add(item as Outlook.ContactItem);
+                                _needToAddServer.Add(contactItem);
                             }
                         }
                         else

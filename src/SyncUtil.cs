@@ -211,9 +211,9 @@ namespace QuataVik
                                 Array.Copy(lines, veventBeginIndex, newLines, vTimeZoneEndIndex + 1, veventEndIndex - veventBeginIndex + 1);
                                 newLines[newLines.Length - 1] = lines[lines.Length - 1];
 
-                                string outlookFolderName = ThisAddIn.GetApplicationTempDataDirectory() + "ics\\";
-                                Directory.CreateDirectory(outlookFolderName);
-                                string path = outlookFolderName + Guid.NewGuid().ToString() + ".ics";
+                                string tempDirectory = ThisAddIn.GetApplicationTempDataDirectory() + "ics\\";
+                                Directory.CreateDirectory(tempDirectory);
+                                string path = tempDirectory + Guid.NewGuid().ToString() + ".ics";
                                 File.WriteAllLines(path, newLines);
                                 newIcsLocalPaths.Add(path);
                             }
@@ -352,16 +352,16 @@ namespace QuataVik
 
         public static string SaveCalendarToICS(AppointmentItem item)
         {
-            string outlookFolderName = ThisAddIn.GetApplicationTempDataDirectory() + "ics\\";
+            string tempDirectory = ThisAddIn.GetApplicationTempDataDirectory() + "ics\\";
             string path = "";
 
-            Directory.CreateDirectory(outlookFolderName);
+            Directory.CreateDirectory(tempDirectory);
 
             try
             {
                 if (item.IsRecurring)
                 {
-                    path = outlookFolderName + Guid.NewGuid().ToString() + ".ics";
+                    path = tempDirectory + Guid.NewGuid().ToString() + ".ics";
                     item.SaveAs(path, OlSaveAsType.olICal);
                     RecurrencePattern recurrencePattern = item.GetRecurrencePattern();
                     if (recurrencePattern.Exceptions != null && recurrencePattern.Exceptions.Count > 0)
@@ -376,7 +376,7 @@ namespace QuataVik
                             }
 
                             // replace the matching event in the outlook native ics with the exception's event
-                            string tempFilePath = outlookFolderName + Guid.NewGuid().ToString() + ".ics";
+                            string tempFilePath = tempDirectory + Guid.NewGuid().ToString() + ".ics";
                             exception.AppointmentItem.SaveAs(tempFilePath, OlSaveAsType.olICal);
                             DateTime originalDate = exception.OriginalDate;
                             string[] templines = File.ReadAllLines(tempFilePath);
@@ -447,7 +447,7 @@ namespace QuataVik
                 }
                 else
                 {
-                    path = outlookFolderName + Guid.NewGuid().ToString() + ".ics";
+                    path = tempDirectory + Guid.NewGuid().ToString() + ".ics";
                     item.SaveAs(path, OlSaveAsType.olICal);
                 }
             }
@@ -471,18 +471,18 @@ namespace QuataVik
                     {
                         string[] lines = File.ReadAllLines(icsLocalPath);
 
-                        int virectStartIndex = -1;
+                        int veventStartIndex = -1;
                         int sequence = -1;
                         SortedDictionary<int, List<string>> attendeelines = new SortedDictionary<int, List<string>>();
-                        Dictionary<int, string> uidHtml = new Dictionary<int, string>();
+                        Dictionary<int, string> sequenceHtml = new Dictionary<int, string>();
                         string alt_desc = "X-ALT-DESC;FMTTYPE=text/html:"; 
 
                         for (int i = 0; i < lines.Length; ++i)
                         {
                             string line = lines[i];
-                            if (virectStartIndex == -1 && line.CompareTo("BEGIN:VEVENT") == 0)
+                            if (veventStartIndex == -1 && line.CompareTo("BEGIN:VEVENT") == 0)
                             {
-                                virectStartIndex = -1;
+                                veventStartIndex = -1;
                             }
                             else if (sequence == -1 && line.IndexOf("SEQUENCE:") == 0)
                             {
@@ -529,22 +529,21 @@ namespace QuataVik
                                         stringBuilder.Append(line.Trim());
                                     }
                                     string html = stringBuilder.Replace("\r\n", "").Replace("\\;", ";").Replace("\\,", ",").ToString();
-                                    uidHtml.Add(sequence, string.Format("<html><body>{0}</body></html>", html.Substring(alt_desc.Length)));
+                                    sequenceHtml.Add(sequence, string.Format("<html><body>{0}</body></html>", html.Substring(alt_desc.Length)));
                                 }
                             }
                             else if (line.CompareTo("END:VEVENT") == 0)
                             {
-                                virectStartIndex = -1;
+                                veventStartIndex = -1;
                                 sequence = -1;
                             }
                         }
 
-                        string icsPath = ThisAddIn.GetApplicationTempDataDirectory() + "ics\\";
                         // ical standard just allow the one exception,we could not use long ics to store the attendeelines
-                        foreach (Outlook.Exception item3 in pattern.Exceptions)
+                        foreach (Outlook.Exception exception in pattern.Exceptions)
                         {
                             // a deleted occurrence is no event in the ics and has no appointment to read
-                            if (item3.Deleted)
+                            if (exception.Deleted)
                             {
                                 continue;
                             }
@@ -568,7 +567,7 @@ namespace QuataVik
                             }
                             attendeelines.Remove(sequence);
 
-                            AppointmentItem exceptionItem = item3.AppointmentItem;
+                            AppointmentItem exceptionItem = exception.AppointmentItem;
                             // remove all of the original recipients
                             while (exceptionItem.Recipients.Count > 0)
                             {
@@ -614,7 +613,7 @@ namespace QuataVik
 
                             // set the html body according the ics local path's info
                             string encodedHtml = "";
-                            if (uidHtml.TryGetValue(sequence, out encodedHtml) && !string.IsNullOrEmpty(encodedHtml))
+                            if (sequenceHtml.TryGetValue(sequence, out encodedHtml) && !string.IsNullOrEmpty(encodedHtml))
                             {
                                 MailItem tempMail = Globals.ThisAddIn.Application.CreateItem(OlItemType.olMailItem);
                                 tempMail.HTMLBody = encodedHtml;
