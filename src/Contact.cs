@@ -34,7 +34,7 @@ namespace QuataVik
 
         public ulong rid { get; set; }
 
-        public List<BadKeyValue> externs { get; set; }
+        public List<BLKeyValue> externs { get; set; }
 
         public Contact() { }
 
@@ -81,7 +81,7 @@ namespace QuataVik
                 // slot each one lands in.
                 int phonecountor = 0;
 
-                foreach (BadKeyValue kv in this.externs)
+                foreach (BLKeyValue kv in this.externs)
                 {
                     switch (kv.flag)
                     {
@@ -325,102 +325,102 @@ namespace QuataVik
 
                 this.outerId = SyncUtil.GetOutlookNativeItemClientId(item);
 
-                List<BadKeyValue> kvList = new List<BadKeyValue>();
+                List<BLKeyValue> kvList = new List<BLKeyValue>();
                 if (!string.IsNullOrEmpty(item.Email2Address))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagEmail, "workEmail", item.Email2Address, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagEmail, "workEmail", item.Email2Address, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.Email3Address))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagEmail, "backupEmail", item.Email3Address, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagEmail, "backupEmail", item.Email3Address, this.rid));
                 }
 
                 // These eight fields are read in the same order CopyToOutlook fills them, so each
                 // "mobile" entry's position survives a round trip.
                 if (!string.IsNullOrEmpty(item.Business2TelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.Business2TelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.Business2TelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.Home2TelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.Home2TelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.Home2TelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.HomeFaxNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.HomeFaxNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.HomeFaxNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.AssistantTelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.AssistantTelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.AssistantTelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.CarTelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.CarTelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.CarTelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.CompanyMainTelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.CompanyMainTelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.CompanyMainTelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.RadioTelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.RadioTelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.RadioTelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.PagerNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.PagerNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "mobile", item.PagerNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.HomeTelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "homePhone", item.HomeTelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "homePhone", item.HomeTelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.BusinessTelephoneNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "workPhone", item.BusinessTelephoneNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "workPhone", item.BusinessTelephoneNumber, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.BusinessFaxNumber))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "bussinessFax", item.BusinessFaxNumber, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagPhone, "bussinessFax", item.BusinessFaxNumber, this.rid));
                 }
 
                 if (!string.IsNullOrEmpty(item.HomeAddress))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagAddress, "homeAddress", item.HomeAddress, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagAddress, "homeAddress", item.HomeAddress, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.BusinessAddress))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagAddress, "bussinessAddress", item.BusinessAddress, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagAddress, "bussinessAddress", item.BusinessAddress, this.rid));
                 }
 
                 // The date is kept only when it is not a sentinel value. Kept dates are sent as
                 // zero-padded year-month-day; for example, 5 March 1990 becomes "1990-03-05".
                 if (item.Birthday != DateTime.MinValue && item.Birthday != DateTime.MaxValue && item.Birthday != new DateTime(4501,1,1))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagDate, "birthday",string.Format("{0:0000}-{1:00}-{2:00}", item.Birthday.Year, item.Birthday.Month, item.Birthday.Day), this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagDate, "birthday",string.Format("{0:0000}-{1:00}-{2:00}", item.Birthday.Year, item.Birthday.Month, item.Birthday.Day), this.rid));
                 }
                 if (item.Anniversary != DateTime.MinValue && item.Anniversary != DateTime.MaxValue && item.Anniversary != new DateTime(4501, 1, 1))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagDate, "anniversary", string.Format("{0:0000}-{1:00}-{2:00}", item.Anniversary.Year, item.Anniversary.Month, item.Anniversary.Day), this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagDate, "anniversary", string.Format("{0:0000}-{1:00}-{2:00}", item.Anniversary.Year, item.Anniversary.Month, item.Anniversary.Day), this.rid));
                 }
 
                 if (!string.IsNullOrEmpty(item.CompanyName))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagWork, "companyName", item.CompanyName, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagWork, "companyName", item.CompanyName, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.Department))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagWork, "department", item.Department, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagWork, "department", item.Department, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.JobTitle))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagWork, "title", item.JobTitle, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagWork, "title", item.JobTitle, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.IMAddress))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagIM, "imQQ", item.IMAddress, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagIM, "imQQ", item.IMAddress, this.rid));
                 }
                 if (!string.IsNullOrEmpty(item.PersonalHomePage))
                 {
-                    kvList.Add(new BadKeyValue(BLKeyValueFlag.BLKeyValueFlagHome, "homepage", item.PersonalHomePage, this.rid));
+                    kvList.Add(new BLKeyValue(BLKeyValueFlag.BLKeyValueFlagHome, "homepage", item.PersonalHomePage, this.rid));
                 }
 
                 // The list is built with this.rid as it stands at call time; setting rid

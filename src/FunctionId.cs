@@ -95,13 +95,13 @@ namespace QuataVik
     /// One typed entry of a contact's extra fields. Compare looks at flag, key and value only, so a
     /// contact read back from the mail client (rid 0) still matches the server's copy.
     /// </summary>
-    public class BadKeyValue
+    public class BLKeyValue
     {
-        public BadKeyValue()
+        public BLKeyValue()
         {
         }
 
-        public BadKeyValue(BLKeyValueFlag flag, string key, string value, ulong rid)
+        public BLKeyValue(BLKeyValueFlag flag, string key, string value, ulong rid)
         {
             this.flag = flag;
             this.key = key;
@@ -114,7 +114,7 @@ namespace QuataVik
         public string value { get; set; }
         public ulong rid { get; set; }
 
-        public bool Compare(BadKeyValue other)
+        public bool Compare(BLKeyValue other)
         {
             return other != null && flag == other.flag && key == other.key && value == other.value;
         }

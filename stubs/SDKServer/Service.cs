@@ -195,7 +195,7 @@ public static class Service
                 return new SearchContactAnswer
                 {
                     contacts = Search(account, V("searchTerm"), false).Skip(N("offset")).Take(N("length") > 0 ? N("length") : 50)
-                        .Select(x => new Contact { displayName = x.displayName, name = x.name, email = x.email, externs = new List<BadKeyValue>() }).ToList()
+                        .Select(x => new Contact { displayName = x.displayName, name = x.name, email = x.email, externs = new List<BLKeyValue>() }).ToList()
                 };
             case FunctionId_SearchContactEx:
                 return new SearchContactExAnswer { searchItems = Search(account, V("searchTerm"), (bool?)q["onlyOrganization"] ?? false).Take(N("length") > 0 ? N("length") : 20).ToList() };
@@ -565,7 +565,7 @@ public static class Service
 
     private static Contact Norm(Contact c)
     {
-        c.externs = c.externs ?? new List<BadKeyValue>();
+        c.externs = c.externs ?? new List<BLKeyValue>();
         if (string.IsNullOrEmpty(c.displayName))
         {
             string full = string.Join(" ", new[] { c.firstName, c.middleName, c.lastName }.Where(x => !string.IsNullOrEmpty(x)));

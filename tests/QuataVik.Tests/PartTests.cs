@@ -22,12 +22,12 @@ namespace QuataVik.Tests
 
     public class ContactMappingTests
     {
-        private static BadKeyValue E(BLKeyValueFlag flag, string key, string value, ulong rid = 0)
+        private static BLKeyValue E(BLKeyValueFlag flag, string key, string value, ulong rid = 0)
         {
-            return new BadKeyValue(flag, key, value, rid);
+            return new BLKeyValue(flag, key, value, rid);
         }
 
-        private static Contact Person(params BadKeyValue[] externs)
+        private static Contact Person(params BLKeyValue[] externs)
         {
             return new Contact { name = "Jordan Lee", firstName = "Jordan", lastName = "Lee", email = "jordan.lee@partner.example.net", mobile = "+1 555 0101", externs = externs.ToList() };
         }
