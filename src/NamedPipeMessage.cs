@@ -25,7 +25,7 @@ namespace QuataVik
         /// Four bytes for an int, so the header is 8 bytes in total.
         /// </summary>
         private static readonly int MESSAGELENTHBYTES = Marshal.SizeOf(typeof(int));
-        private string _messageBody = new String('0', 0);
+        private string _messageBody = "";
         private byte[] _messageCache;
 
         public bool Completed { get; set; }

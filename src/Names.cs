@@ -291,10 +291,7 @@ namespace QuataVik
         /// </summary>
         OTHER = 300,
     };
-}
 
-namespace QuataVik
-{
     public delegate void AddContactDelegate(AddContactAnswer answer);
 
     public delegate void AddContactsDelegate(AddContactsAnswer answer);

@@ -30,7 +30,7 @@ namespace QuataVik
         /// <summary>
         /// times of retry to restart SDK service.
         /// </summary>
-        private int _restartServerTimers;
+        private int _restartServerCount;
 
         /// <summary>
         /// The language used by Valtalio SDK service.
@@ -291,11 +291,11 @@ namespace QuataVik
         {
             if (this._namedPipeClient != null)
             {
-                ContactUnsubscribeRequest mailUnsubscribeRequest = new ContactUnsubscribeRequest();
-                mailUnsubscribeRequest.packetId = subId;
-                mailUnsubscribeRequest.packetIdSubscribe = subId;
+                ContactUnsubscribeRequest contactUnsubscribeRequest = new ContactUnsubscribeRequest();
+                contactUnsubscribeRequest.packetId = subId;
+                contactUnsubscribeRequest.packetIdSubscribe = subId;
                 this._subscriber.RemoveDelegater(subId);
-                return this._namedPipeClient.SendMessage(ObjToJson(mailUnsubscribeRequest));
+                return this._namedPipeClient.SendMessage(ObjToJson(contactUnsubscribeRequest));
             }
             return false;
         }
@@ -862,7 +862,7 @@ namespace QuataVik
         /// <returns>True if no exception thrown.</returns>
         public bool CheckAndCloseServerProcess()
         {
-            int timer = 1;
+            int attempt = 1;
             for (; ; )
             {
                 Process[] processes = GetServerProcesses();
@@ -871,7 +871,7 @@ namespace QuataVik
                     return true;
                 }
 
-                if (timer == 5)
+                if (attempt == 5)
                 {
                     foreach (Process process in processes)
                     {
@@ -881,7 +881,7 @@ namespace QuataVik
                     break;
                 }
                 Thread.Sleep(100);
-                ++timer;
+                ++attempt;
             }
             return true;
         }
@@ -1287,10 +1287,10 @@ namespace QuataVik
         /// <param name="error">error</param>
         public void ErrorHandlerForNamedPipeClient(int error)
         {
-            ++this._restartServerTimers;
+            ++this._restartServerCount;
             if (this._namedPipeClient != null)
             {
-                if (this._restartServerTimers >= 5)
+                if (this._restartServerCount >= 5)
                 {
                     MessageBox.Show(Globals.ThisAddIn.GetResourceString("Message_ErrorUnrecoverable"),
                         Globals.ThisAddIn.GetResourceString("Message_Note"));
