@@ -177,9 +177,8 @@ namespace QuataVik
                 {
                     //1. check update
                     Globals.ThisAddIn.SDKAdapter.CheckUpdate(this.UserName,
-                        (CheckUpdateDelegate)delegate(CheckUpdateAnswer answerL2)
+                        delegate(CheckUpdateAnswer answer)
                         {
-                            DataModel innerStrongThis = weakThis.Target as DataModel;
                             if (null == strongThis)
                             {
                                 return;
@@ -190,7 +189,7 @@ namespace QuataVik
                             // through HandleUpdateAnswer still prompts.
                             if (!_showUpdater)
                             {
-                                HandleUpdateAnswer(answerL2.updateStatus, answerL2.appVersion, answerL2.updateInfo, false);
+                                HandleUpdateAnswer(answer.updateStatus, answer.appVersion, answer.updateInfo, false);
                             }
                         }
                     );

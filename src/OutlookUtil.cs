@@ -318,10 +318,9 @@ namespace QuataVik
             // after that are not reclassified.
             if (!NON_USER_DEFINE_FOLDER_CHECKED)
             {
-                System.Array array = System.Enum.GetValues(typeof(OlDefaultFolders));
-                foreach (OlDefaultFolders olDefaultFolders in array)
+                foreach (OlDefaultFolders defaultFolder in System.Enum.GetValues(typeof(OlDefaultFolders)))
                 {
-                    CheckNonUserDefineFolder(olDefaultFolders);
+                    CheckNonUserDefineFolder(defaultFolder);
                 }
 
                 NON_USER_DEFINE_FOLDER_CHECKED = true;
@@ -376,7 +375,7 @@ namespace QuataVik
 
         public static bool FormDisposed(Form form)
         {
-            if (form == null || form.IsDisposed == true)
+            if (form == null || form.IsDisposed)
             {
                 return true;
             }
@@ -495,7 +494,7 @@ namespace QuataVik
             // version segment of the registry path, so the version string must have at least four
             // characters.
             string version = ThisAddIn.GetAppicationVersion().Substring(0, 4);
-            string registKey = string.Format($"Software\\Microsoft\\Office\\{version}\\Outlook\\Options\\Calendar");
+            string registKey = $"Software\\Microsoft\\Office\\{version}\\Outlook\\Options\\Calendar";
             RegistryKey register = Registry.CurrentUser.CreateSubKey(registKey);
             // Keeps the current value so the finally block can put it back. A missing value counts
             // as 0, and that 0 is written back as a DWORD afterwards.
@@ -808,18 +807,18 @@ namespace QuataVik
 
             if (folder == null)
             {
-                Outlook.Folder calendarFolder =
+                Outlook.Folder defaultFolder =
                     Globals.ThisAddIn.Application.Session.GetDefaultFolder(foldersType) as Outlook.Folder;
-                foreach (Outlook.Folder rootFolder in calendarFolder.Folders)
+                foreach (Outlook.Folder childFolder in defaultFolder.Folders)
                 {
-                    if (rootFolder.Name.Equals(folderName))
+                    if (childFolder.Name.Equals(folderName))
                     {
-                        folder = rootFolder;
+                        folder = childFolder;
                         return;
                     }
                 }
 
-                folder = calendarFolder.Folders.Add(folderName, foldersType);
+                folder = defaultFolder.Folders.Add(folderName, foldersType);
             }
         }
 

@@ -8,29 +8,29 @@ namespace QuataVik
     public class PluginQuitCheck
     {
         static private string _fileName = "zero.checkFile";
-        string _filePath;
+        string _directoryPath;
         public PluginQuitCheck()
         {
         }
-        public void SetupFile( string filePath )
+        public void SetupFile( string directoryPath )
         {
-            _filePath = filePath;
-            System.IO.Directory.CreateDirectory(_filePath);
+            _directoryPath = directoryPath;
+            System.IO.Directory.CreateDirectory(_directoryPath);
             // File.Create returns an open stream; closing it at once releases the handle so
             // UninstallFile can delete the file later.
-            System.IO.File.Create(string.Format("{0}\\{1}", _filePath, _fileName)).Close();
+            System.IO.File.Create(string.Format("{0}\\{1}", _directoryPath, _fileName)).Close();
         }
         public void UninstallFile()
         {
-            System.IO.File.Delete(string.Format("{0}\\{1}", _filePath, _fileName));
+            System.IO.File.Delete(string.Format("{0}\\{1}", _directoryPath, _fileName));
         }
         /// <summary>
         /// True while the marker left by SetupFile is still present, meaning UninstallFile never
         /// ran for that directory.
         /// </summary>
-        public static bool CheckTheFile(string filePath)
+        public static bool CheckTheFile(string directoryPath)
         {
-            return System.IO.File.Exists(string.Format("{0}\\{1}", filePath, _fileName));
+            return System.IO.File.Exists(string.Format("{0}\\{1}", directoryPath, _fileName));
         }
     }
 }

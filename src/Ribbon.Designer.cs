@@ -289,10 +289,10 @@ namespace QuataVik
             alterMailListDropDown.Visible = false;
             if (Globals.ThisAddIn.GlobalData.Logined)
             {
-                var handler = new WeakReference(this);
+                var weakThis = new WeakReference(this);
                 Globals.ThisAddIn.GlobalData.GetAlterMailList(delegate (AlterMailListAnswer answer)
                 {
-                    if (handler.Target is RibbonWriter)
+                    if (weakThis.Target is RibbonWriter)
                     {
                         if (answer.error == null)
                         {
@@ -304,7 +304,7 @@ namespace QuataVik
                                     _alterMailList.Add(mailData.alterMail);
                                 }
                             }
-                            alterMailListlabel.Visible = _alterMailList.Count == 0 ? false : true;
+                            alterMailListlabel.Visible = _alterMailList.Count != 0;
                             if (alterMailListlabel.Visible)
                             {
                                 alterMailListDropDown.Visible = true;

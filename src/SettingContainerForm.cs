@@ -62,7 +62,7 @@ namespace QuataVik
             this.Text = Globals.ThisAddIn.GetResourceString("Setting_Windows_Title");
             // The title suffix comes from the add-in's global sign-in state, not from the _logined
             // field.
-            if (Globals.ThisAddIn.GlobalData.Logined == true)
+            if (Globals.ThisAddIn.GlobalData.Logined)
             {
                 this.Text += "【" + Globals.ThisAddIn.GetResourceString("Message_Logined") + "】";
             }
