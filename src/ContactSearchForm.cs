@@ -18,10 +18,10 @@ namespace QuataVik
         private Timer _timerSearchDelay;
         private Timer _timerHideDelay;
         private string _searchContent;
-        private IntPtr _hwndResearchMessage;
+        private IntPtr _editHwnd;
 
         
-        private int _searchContactId = -1;
+        private int _searchPacketId = -1;
 
         private System.ComponentModel.IContainer components;
         private ListViewNF listViewContact;
@@ -125,7 +125,7 @@ namespace QuataVik
             StopSearch();
             _searchContent = searchContent;
             this.Location = location;
-            _hwndResearchMessage = editHwnd;
+            _editHwnd = editHwnd;
             // Null is treated as empty, and an empty keyword leaves the timer stopped, so no
             // search runs.
             if (_searchContent == null)
@@ -167,7 +167,7 @@ namespace QuataVik
                 // ";" becomes "").
                 if (Globals.ThisAddIn.GlobalData.Logined && !string.IsNullOrEmpty(searchContent))
                 {
-                    // The adapter writes the new request number into _searchContactId by ref. The
+                    // The adapter writes the new request number into _searchPacketId by ref. The
                     // callback later matches answers against that field.
                     Globals.ThisAddIn.SDKAdapter.SearchContactEx(Globals.ThisAddIn.GlobalData.UserName, searchContent, MAX_SEARCH_CONTACT_COUNT, false, delegate(SearchContactExAnswer answer)
                     {
@@ -189,12 +189,12 @@ namespace QuataVik
                             if (answer.error == null)
                             {
 
-                                Trace.WriteLine(string.Format("搜索完毕 关键字:{0} 请求号:{1} 应答号:{2}", GetSearchContent(), _searchContactId, answer.packetId));
+                                Trace.WriteLine(string.Format("搜索完毕 关键字:{0} 请求号:{1} 应答号:{2}", GetSearchContent(), _searchPacketId, answer.packetId));
                                 // Answers can arrive out of order. An answer is kept only if its
                                 // packetId equals the latest request number, so an older search
                                 // finishing late cannot overwrite newer results. StopSearch sets
                                 // the number to -1 to drop answers for a cancelled search.
-                                if (answer.packetId == _searchContactId)
+                                if (answer.packetId == _searchPacketId)
                                 {
                                     _searchItems = answer.searchItems;
                                     RefreshContactListView();
@@ -209,7 +209,7 @@ namespace QuataVik
                             }
                             
                         }));
-                    }, ref _searchContactId);
+                    }, ref _searchPacketId);
                 }
             }
             else if (sender.Equals(_timerHideDelay))
@@ -239,7 +239,7 @@ namespace QuataVik
 
         private void StopSearch()
         {
-            _searchContactId = -1;
+            _searchPacketId = -1;
             // Only the debounce timer is stopped. The auto-hide timer keeps running.
             _timerSearchDelay.Stop();
             if (_searchContent != null)
@@ -367,7 +367,7 @@ namespace QuataVik
                         // column.
                         string contactShowName = item.SubItems[0].Text;
                         string contactEmail = item.SubItems[2].Text;
-                        SearchCompleted(GetSearchContent(), _hwndResearchMessage, contactShowName, contactEmail);
+                        SearchCompleted(GetSearchContent(), _editHwnd, contactShowName, contactEmail);
                         this.Hide();
                         break;
                     }
@@ -428,7 +428,7 @@ namespace QuataVik
 
         private IntPtr SetHook(WinApiProvider.LowLevelKeyboardProc proc)
         {
-            return WinApiProvider.SetWindowsHookEx(WH_KEYBOARD, proc, IntPtr.Zero, (uint)WinApiProvider.GetCurrentThreadId());
+            return WinApiProvider.SetWindowsHookEx(WH_KEYBOARD, proc, IntPtr.Zero, WinApiProvider.GetCurrentThreadId());
         }
 
         private void UninstallHook()
@@ -451,7 +451,7 @@ namespace QuataVik
                 if (this.Visible && (nCode == 0) && !isKeyDown)
                 {
                     // For this hook type wParam carries the virtual-key code.
-                    Keys keyData = (Keys)(wParam).ToInt32();
+                    Keys keyData = (Keys)wParam.ToInt32();
                     if (keyData == Keys.Return)
                     {
                         // Since the pop-up is shown without activation, it is activated before

@@ -21,7 +21,7 @@ namespace QuataVik
             _timerProcess = new Timer();
             _timerProcess.Interval = 1;
             _timerProcess.Enabled = true;
-            _timerProcess.Tick += (new EventHandler(this.TimerEvent));
+            _timerProcess.Tick += new EventHandler(this.TimerEvent);
             _timerProcess.Start();
 
             Globals.ThisAddIn.GlobalData.UserName = userName;
