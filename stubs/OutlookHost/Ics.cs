@@ -26,7 +26,7 @@ namespace OutlookHost
             {
                 lines.Add("ORGANIZER;CN=\"" + organizer.Name + "\":mailto:" + organizer.Address);
                 foreach (OutlookRecipient r in a.Recipients)
-                    lines.Add("ATTENDEE;CN=\"" + r.Name + "\";ROLE=" + (r.Type == 2 ? "OPT" : "REQ") + "-PARTICIPANT;RSVP=TRUE:mailto:" + r.Address);
+                    lines.Add("ATTENDEE;CN=\"" + r.Name + "\";ROLE=" + (r.Type == (int)OlMeetingRecipientType.olOptional ? "OPT" : "REQ") + "-PARTICIPANT;RSVP=TRUE:mailto:" + r.Address);
             }
             Func<DateTime, string> utc = t => t.ToUniversalTime().ToString(Utc, CultureInfo.InvariantCulture);
             lines.AddRange(new[] { "DESCRIPTION:" + Escape(a.Body), "DTEND:" + utc(a.End), "DTSTAMP:" + utc(DateTime.Now), "DTSTART:" + utc(a.Start),
@@ -87,7 +87,7 @@ namespace OutlookHost
             foreach (Match att in ev.Where(x => Name(x) == "ATTENDEE"))
             {
                 string cn = Param(att, "CN"), mail = Mail(att);
-                a.Recipients.Add(string.IsNullOrEmpty(cn) || cn == mail ? mail : cn + " <" + mail + ">").Type = (Param(att, "ROLE") ?? "").StartsWith("OPT") ? 2 : 1;
+                a.Recipients.Add(string.IsNullOrEmpty(cn) || cn == mail ? mail : cn + " <" + mail + ">").Type = (Param(att, "ROLE") ?? "").StartsWith("OPT") ? (int)OlMeetingRecipientType.olOptional : (int)OlMeetingRecipientType.olRequired;
             }
             if (a.Recipients.Count > 0)
                 a.MeetingStatus = a.Organizer == null || string.Equals(a.Organizer.Address, app.Session.Account.SmtpAddress, StringComparison.OrdinalIgnoreCase)

@@ -50,8 +50,8 @@ namespace OutlookHost
                 Field("Location", () => appt.Location, v => appt.Location = v);
                 Field("Start", () => appt.Start.ToString(TimeFormat), v => { DateTime t; if (Time(v, out t)) appt.Start = t; });
                 Field("End", () => appt.End.ToString(TimeFormat), v => { DateTime t; if (Time(v, out t)) appt.End = t; });
-                Field("Required", () => appt.Recipients.Join(1), v => appt.Recipients.SetLine(1, v));
-                Field("Optional", () => appt.Recipients.Join(2), v => appt.Recipients.SetLine(2, v));
+                Field("Required", () => appt.Recipients.Join((int)OlMeetingRecipientType.olRequired), v => appt.Recipients.SetLine((int)OlMeetingRecipientType.olRequired, v));
+                Field("Optional", () => appt.Recipients.Join((int)OlMeetingRecipientType.olOptional), v => appt.Recipients.SetLine((int)OlMeetingRecipientType.olOptional, v));
                 Field("Organizer", () => appt.GetOrganizer().Address, null);
                 Field("Body", () => appt.Body, v => appt.Body = v, true);
             }

@@ -282,7 +282,7 @@ namespace OutlookHost
 
         public MeetingItem Respond(OlMeetingResponse response, object noUI, object additionalTextDialog)
         {
-            Set("Response", (OlMeetingResponse?)response);
+            Set("Response", response);
             if (response == OlMeetingResponse.olMeetingDeclined) { Delete(); return null; }
             return new OutlookMeetingItem(App, this) { Subject = (response == OlMeetingResponse.olMeetingAccepted ? "Accepted: " : "Tentative: ") + Subject };
         }

@@ -60,7 +60,7 @@ namespace OutlookHost
             var drop = c as RibbonDropDown;
             if (button != null)
             {
-                bool large = button.ControlSize != null && Convert.ToInt32(button.ControlSize) == 1;
+                bool large = button.ControlSize != null && Convert.ToInt32(button.ControlSize) == (int)Microsoft.Office.Core.RibbonControlSize.RibbonControlSizeLarge;
                 var b = new Button { AutoSize = true, MinimumSize = new System.Drawing.Size(64, large ? 64 : 26) };
                 b.Click += (s, e) => Safe.Run("ribbon button " + c.Name, button.PerformClick);
                 w = b;

@@ -67,7 +67,7 @@ public static class Service
     private static readonly Dictionary<string, int> ContactSubs = new Dictionary<string, int>();
     private static readonly Dictionary<string, int> CalendarSubs = new Dictionary<string, int>();
     private static string _dir, _storePath, _signature, _appVersion;
-    private static Store S;
+    private static Store _store;
 
     public static void Open(string exeDir)
     {
@@ -79,7 +79,7 @@ public static class Service
         _storePath = Path.Combine(_dir, "store.json");
         if (!File.Exists(_storePath))
             File.Copy(Path.Combine(exeDir, "seed.json"), _storePath);
-        S = Read();
+        _store = Read();
         _signature = Signature();
     }
 
@@ -98,7 +98,7 @@ public static class Service
 
     private static void Save()
     {
-        File.WriteAllText(_storePath, JsonConvert.SerializeObject(S, StoreFormat));
+        File.WriteAllText(_storePath, JsonConvert.SerializeObject(_store, StoreFormat));
         _signature = Signature();
     }
 
@@ -114,21 +114,21 @@ public static class Service
             string now = Signature();
             if (now == "" || now == _signature) return;
             _signature = now;
-            Store old = S;
-            try { S = Read(); }
+            Store old = _store;
+            try { _store = Read(); }
             catch (Exception e) { Log("store unreadable, old one kept: " + e.Message); return; }
             string who = old.lastAccount;
-            Account was = Find(old, who), acc = Find(S, who);
+            Account was = Find(old, who), acc = Find(_store, who);
             int id;
             if (was == null) return;
             if (acc == null || acc.password != was.password)
             {
-                if (S.lastAccount == who) { S.lastAccount = null; Save(); }
-                if (S.expiredSubs.TryGetValue(who, out id))
+                if (_store.lastAccount == who) { _store.lastAccount = null; Save(); }
+                if (_store.expiredSubs.TryGetValue(who, out id))
                     Push(FunctionId_SubUserSessionExpired, id, new UserSessionExpiredNotificationSubAnswer { logoutAccount = who });
                 return;
             }
-            if (S.fullSyncSubs.TryGetValue(who, out id))
+            if (_store.fullSyncSubs.TryGetValue(who, out id))
                 Push(FunctionId_SubFullSyncNotify, id, new FullSyncNotificationSubAnswer { syncAccount = who });
             var contacts = acc.contacts.Select(Norm).Where(c => was.contacts.Any(o => o.itemId == c.itemId &&
                 JsonConvert.SerializeObject(Norm(o)) != JsonConvert.SerializeObject(c))).ToList();
@@ -186,7 +186,7 @@ public static class Service
             case FunctionId_Login: return Login(account, V("password"));
             case FunctionId_GetCaptcha: return Captcha(V("sessionId"), (double?)q["width"] ?? 0, (double?)q["height"] ?? 0);
             case FunctionId_VerifyCaptcha: return VerifyCaptcha(V("sessionId"), V("code"));
-            case FunctionId_GetLoginType: return new GetLoginTypeAnswer { loginType = Find(S, account)?.loginType ?? 0 };
+            case FunctionId_GetLoginType: return new GetLoginTypeAnswer { loginType = Find(_store, account)?.loginType ?? 0 };
             case FunctionId_GetOAuthInfo: return OAuthInfo(account);
             case FunctionId_LoginByAuthCode: return LoginByAuthCode(account, V("authCode"));
             case FunctionId_CheckUpdate: return CheckUpdate(V("appVersion") ?? _appVersion);
@@ -221,7 +221,7 @@ public static class Service
             case FunctionId_AddContact:
             {
                 var c = Norm(q["contact"]?.ToObject<Contact>() ?? new Contact());
-                c.rid = S.nextRid++;
+                c.rid = _store.nextRid++;
                 c.itemId = "contact-" + c.rid;
                 Acct(account).contacts.Add(c);
                 Save();
@@ -275,7 +275,7 @@ public static class Service
                 return new DeleteCalendarAnswer();
             case FunctionId_SubFullSyncNotify:
             case FunctionId_SubUserSessionExpired:
-                (f == FunctionId_SubFullSyncNotify ? S.fullSyncSubs : S.expiredSubs)[Acct(account).email] = packetId;
+                (f == FunctionId_SubFullSyncNotify ? _store.fullSyncSubs : _store.expiredSubs)[Acct(account).email] = packetId;
                 Save();
                 return null; // answered by pushes only
             case FunctionId_UnsubContact:
@@ -283,7 +283,7 @@ public static class Service
             case FunctionId_UnsubFolder:
             case FunctionId_UnsubFullSyncNotify:
             case FunctionId_UnsubUserSessionExpired:
-                foreach (var map in new[] { ContactSubs, CalendarSubs, S.fullSyncSubs, S.expiredSubs })
+                foreach (var map in new[] { ContactSubs, CalendarSubs, _store.fullSyncSubs, _store.expiredSubs })
                     foreach (var key in map.Where(p => p.Value == N("packetIdSubscribe")).Select(p => p.Key).ToList()) map.Remove(key);
                 Save();
                 return null; // the add-in dropped its callback before sending
@@ -299,7 +299,7 @@ public static class Service
 
     private static Account Acct(string account)
     {
-        return Find(S, account) ?? throw new Fail(ACCOUNT_NOT_EXIST, "The account " + account + " does not exist.");
+        return Find(_store, account) ?? throw new Fail(ACCOUNT_NOT_EXIST, "The account " + account + " does not exist.");
     }
 
     private static string NewId() { return Guid.NewGuid().ToString("N"); }
@@ -315,15 +315,15 @@ public static class Service
     {
         _appVersion = appVersion;
         // A new add-in numbers its packets anew; only its reconnect (packetId -1) keeps the pushes' ids.
-        if (packetId != -1) { S.fullSyncSubs.Clear(); S.expiredSubs.Clear(); }
-        var answer = new InitAnswer { loginBeforeEmail = S.lastAccount };
+        if (packetId != -1) { _store.fullSyncSubs.Clear(); _store.expiredSubs.Clear(); }
+        var answer = new InitAnswer { loginBeforeEmail = _store.lastAccount };
         if (clearCache)
         {
-            string who = S.lastAccount ?? "";
+            string who = _store.lastAccount ?? "";
             answer.clearCacheExec = true;
             answer.clearEmail = who;
-            foreach (var key in S.sessions.Where(p => p.Value.account == who).Select(p => p.Key).ToList()) S.sessions.Remove(key);
-            S.failures.Remove(who); S.authCodes.Remove(who);
+            foreach (var key in _store.sessions.Where(p => p.Value.account == who).Select(p => p.Key).ToList()) _store.sessions.Remove(key);
+            _store.failures.Remove(who); _store.authCodes.Remove(who);
             ContactSubs.Remove(who); CalendarSubs.Remove(who);
         }
         Save();
@@ -351,18 +351,18 @@ public static class Service
 
     private static object Login(string account, string cipher)
     {
-        var a = Find(S, account);
+        var a = Find(_store, account);
         if (a == null) return new LoginAnswer { error = E(ACCOUNT_NOT_EXIST, "The account " + account + " does not exist.") };
         if (a.loginType == 1)
             return new LoginAnswer { error = E(LOGIN_FAILED_ACCOUNT_PASSWORD, a.email + " signs in with an authorization code, not a password.") };
         int failures;
-        S.failures.TryGetValue(a.email, out failures);
+        _store.failures.TryGetValue(a.email, out failures);
         if (failures < 3 && PasswordMatches(cipher, a.password))
         {
             SignIn(a.email);
             return new LoginAnswer { sessionId = NewId() };
         }
-        S.failures[a.email] = ++failures;
+        _store.failures[a.email] = ++failures;
         Save();
         if (failures < 3)
             return new LoginAnswer { error = E(LOGIN_FAILED_ACCOUNT_PASSWORD, "The password for " + a.email + " is not correct.") };
@@ -375,15 +375,15 @@ public static class Service
 
     private static void SignIn(string account)
     {
-        S.lastAccount = account;
-        S.failures.Remove(account);
+        _store.lastAccount = account;
+        _store.failures.Remove(account);
         Save();
     }
 
     private static string NewSession(string account)
     {
         string id = NewId();
-        S.sessions[id] = new Session { account = account, code = Code(CaptchaChars, 4) };
+        _store.sessions[id] = new Session { account = account, code = Code(CaptchaChars, 4) };
         Save();
         return id;
     }
@@ -391,7 +391,7 @@ public static class Service
     private static object Captcha(string sessionId, double width, double height)
     {
         Session s;
-        if (sessionId == null || !S.sessions.TryGetValue(sessionId, out s))
+        if (sessionId == null || !_store.sessions.TryGetValue(sessionId, out s))
             return new CaptchaAnswer { error = E(INVALID_SESSION, "The sign-in session has expired. Sign in again.") };
         s.code = Code(CaptchaChars, 4);
         Save();
@@ -414,12 +414,12 @@ public static class Service
     private static object VerifyCaptcha(string sessionId, string code)
     {
         Session s;
-        if (sessionId == null || !S.sessions.TryGetValue(sessionId, out s))
+        if (sessionId == null || !_store.sessions.TryGetValue(sessionId, out s))
             return new VerifyCaptchaAnswer { error = E(INVALID_SESSION, "The sign-in session has expired. Sign in again.") };
-        S.sessions.Remove(sessionId);
+        _store.sessions.Remove(sessionId);
         if (string.Equals((code ?? "").Trim(), s.code, StringComparison.OrdinalIgnoreCase))
         {
-            S.failures.Remove(s.account);
+            _store.failures.Remove(s.account);
             Save();
             return new VerifyCaptchaAnswer();
         }
@@ -432,10 +432,10 @@ public static class Service
 
     private static object OAuthInfo(string account)
     {
-        var a = Find(S, account);
+        var a = Find(_store, account);
         if (a == null || a.loginType != 1) return new GetOAuthInfoAnswer { loginType = 0, targetUrl = "" };
         string code = Code("0123456789", 6), page = Path.Combine(_dir, "authcode.html");
-        S.authCodes[a.email] = code;
+        _store.authCodes[a.email] = code;
         Save();
         File.WriteAllText(page, "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Minono sign-in code</title></head>" +
             "<body style=\"font-family:sans-serif;text-align:center;margin-top:4em\"><p>Sign-in code for " + WebUtility.HtmlEncode(a.email) +
@@ -445,13 +445,13 @@ public static class Service
 
     private static object LoginByAuthCode(string account, string code)
     {
-        var a = Find(S, account);
+        var a = Find(_store, account);
         string expected;
         if (a == null)
             return new LoginByAuthCodeAnswer { account = account, error = E(ACCOUNT_NOT_EXIST, "The account " + account + " does not exist.") };
-        if (a.loginType != 1 || !S.authCodes.TryGetValue(a.email, out expected) || expected != (code ?? "").Trim())
+        if (a.loginType != 1 || !_store.authCodes.TryGetValue(a.email, out expected) || expected != (code ?? "").Trim())
             return new LoginByAuthCodeAnswer { account = a.email, error = E(LOGIN_INVALID_AUTHENTICATION, "The code is not correct or has expired. Get a new code.") };
-        S.authCodes.Remove(a.email);
+        _store.authCodes.Remove(a.email);
         SignIn(a.email);
         return new LoginByAuthCodeAnswer { account = a.email, sessionId = NewId() };
     }
@@ -459,8 +459,8 @@ public static class Service
     private static object CheckUpdate(string current)
     {
         Version have, latest;
-        if (Version.TryParse(current ?? "", out have) && Version.TryParse(S.latestVersion ?? "", out latest) && latest > have)
-            return new CheckUpdateAnswer { updateStatus = AppUpdateStatus.UPDATE, appVersion = S.latestVersion, updateInfo = S.updateNotes ?? "" };
+        if (Version.TryParse(current ?? "", out have) && Version.TryParse(_store.latestVersion ?? "", out latest) && latest > have)
+            return new CheckUpdateAnswer { updateStatus = AppUpdateStatus.UPDATE, appVersion = _store.latestVersion, updateInfo = _store.updateNotes ?? "" };
         return new CheckUpdateAnswer { updateStatus = AppUpdateStatus.NOUPDATE, appVersion = current, updateInfo = "" };
     }
 
@@ -474,7 +474,7 @@ public static class Service
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(filePath, copy, true);
         }
-        S.feedback.Add(JObject.FromObject(new { account, content, file = copy, time = DateTime.Now.ToString("s", CultureInfo.InvariantCulture) }));
+        _store.feedback.Add(JObject.FromObject(new { account, content, file = copy, time = DateTime.Now.ToString("s", CultureInfo.InvariantCulture) }));
         Save();
         return new FeedbackAnswer { upload = true };
     }
@@ -500,10 +500,10 @@ public static class Service
     {
         Dept d = null;
         if (!string.IsNullOrEmpty(departmentId))
-            d = S.departments.FirstOrDefault(x => x.id == departmentId) ??
+            d = _store.departments.FirstOrDefault(x => x.id == departmentId) ??
                 throw new Fail(QUERY_FAILED, "The department " + departmentId + " does not exist.");
-        var subs = S.departments.Where(x => Same(x.parentId, d?.id)).ToList();
-        var members = S.members.Where(x => Same(x.departmentId, d?.id)).ToList();
+        var subs = _store.departments.Where(x => Same(x.parentId, d?.id)).ToList();
+        var members = _store.members.Where(x => Same(x.departmentId, d?.id)).ToList();
         int total = subs.Count + members.Count, from = Math.Max(0, offset), count = length > 0 ? length : total;
         var departments = subs.Skip(from).Take(count).Select(x => ToDepartment(x, d)).ToList();
         var page = members.Skip(Math.Max(0, from - subs.Count)).Take(count - departments.Count)
@@ -511,7 +511,7 @@ public static class Service
         var parents = new List<Department>();
         for (var p = d; p != null && parents.Count < 32;)
         {
-            var up = string.IsNullOrEmpty(p.parentId) ? null : S.departments.FirstOrDefault(x => x.id == p.parentId);
+            var up = string.IsNullOrEmpty(p.parentId) ? null : _store.departments.FirstOrDefault(x => x.id == p.parentId);
             parents.Insert(0, ToDepartment(p, up));
             p = up;
         }
@@ -526,19 +526,19 @@ public static class Service
     /// <summary>Personal contacts (type 0), members (1) and mail groups (2) whose name or address holds the term.</summary>
     private static List<SearchContactExUnit> Search(string account, string term, bool onlyOrganization)
     {
-        var a = Find(S, account);
+        var a = Find(_store, account);
         term = (term ?? "").Trim();
         var items = new List<SearchContactExUnit>();
         if (term.Length == 0) return items;
         if (a != null && !onlyOrganization)
             items.AddRange(a.contacts.Select(Norm).Where(c => !string.IsNullOrEmpty(c.email) && Hit(term, c.name, c.displayName, c.email))
                 .Select(c => new SearchContactExUnit { displayName = c.displayName, name = c.name, email = c.email, type = SearchContactExUnitType.PERSONAL }));
-        items.AddRange(S.members.Where(m => Hit(term, m.name, m.nickName, m.email)).Select(m => new SearchContactExUnit
+        items.AddRange(_store.members.Where(m => Hit(term, m.name, m.nickName, m.email)).Select(m => new SearchContactExUnit
         {
             displayName = m.name, name = m.name, email = m.email, type = SearchContactExUnitType.ORGANIZATION,
-            departmentName = S.departments.FirstOrDefault(x => x.id == m.departmentId)?.name, jobTitle = m.jobTitle
+            departmentName = _store.departments.FirstOrDefault(x => x.id == m.departmentId)?.name, jobTitle = m.jobTitle
         }));
-        items.AddRange(S.departments.Where(x => !string.IsNullOrEmpty(x.emailGroup) && Hit(term, x.emailGroupDisplayName, x.name, x.emailGroup))
+        items.AddRange(_store.departments.Where(x => !string.IsNullOrEmpty(x.emailGroup) && Hit(term, x.emailGroupDisplayName, x.name, x.emailGroup))
             .Select(x => new SearchContactExUnit
             {
                 displayName = x.emailGroupDisplayName, name = x.name, email = x.emailGroup, type = SearchContactExUnitType.MAILGROUP, departmentName = x.name
@@ -548,14 +548,14 @@ public static class Service
 
     private static object DisplayNames(string account, List<string> emails)
     {
-        var a = Find(S, account);
+        var a = Find(_store, account);
         var found = new List<DisplayNameUnit>();
         foreach (var email in (emails ?? new List<string>()).Where(x => !string.IsNullOrEmpty(x)))
         {
             Func<string, bool> same = x => string.Equals(x, email, StringComparison.OrdinalIgnoreCase);
             string name = a?.contacts.Where(c => same(c.email)).Select(c => Norm(c).displayName).FirstOrDefault()
-                ?? S.members.Where(m => same(m.email)).Select(m => m.name).FirstOrDefault()
-                ?? S.departments.Where(d => same(d.emailGroup)).Select(d => d.emailGroupDisplayName).FirstOrDefault();
+                ?? _store.members.Where(m => same(m.email)).Select(m => m.name).FirstOrDefault()
+                ?? _store.departments.Where(d => same(d.emailGroup)).Select(d => d.emailGroupDisplayName).FirstOrDefault();
             if (name != null) found.Add(new DisplayNameUnit { email = email, displayName = name });
         }
         return new MatchDisplayNameAnswer { matchDisplayName = found };
@@ -582,7 +582,7 @@ public static class Service
         foreach (var type in new[] { FolderTypeContact, FolderTypeLocalDefaultCalendar })
             if (!a.folders.Any(x => x.type == type))
             {
-                ulong rid = S.nextRid++;
+                ulong rid = _store.nextRid++;
                 a.folders.Add(new Folder { folderId = "folder-" + rid, rid = rid, type = type, name = type == FolderTypeContact ? "Contacts" : "Calendar" });
             }
         string home = DefaultCalendar(a).folderId;
@@ -590,7 +590,7 @@ public static class Service
         foreach (var c in loose)
         {
             c.folderId = string.IsNullOrEmpty(c.folderId) ? home : c.folderId;
-            c.rid = c.rid == 0 ? S.nextRid++ : c.rid;
+            c.rid = c.rid == 0 ? _store.nextRid++ : c.rid;
         }
         if (loose.Count > 0 || a.folders.Count != before) Save();
         return a;
@@ -628,7 +628,7 @@ public static class Service
             var uid = Regex.Match(Unfold(ics), @"(?m)^UID(?:;[^:\r\n]*)?:(.+?)\r?$");
             itemId = uid.Success ? uid.Groups[1].Value.Trim() : NewId();
             c = a.calendars.FirstOrDefault(x => x.itemId == itemId);
-            if (c == null) a.calendars.Add(c = new CalendarItem { itemId = itemId, rid = S.nextRid++, folderId = DefaultCalendar(a).folderId });
+            if (c == null) a.calendars.Add(c = new CalendarItem { itemId = itemId, rid = _store.nextRid++, folderId = DefaultCalendar(a).folderId });
         }
         else
             c = a.calendars.FirstOrDefault(x => x.itemId == itemId) ?? throw new Fail(QUERY_FAILED, "The calendar item " + itemId + " does not exist.");

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace QuataVik.Tests
 {
-    /// <summary>The jobs of JOBS.md, each once, through the add-in as the Outlook stand-in starts it.</summary>
+    /// <summary>What a user does with the add-in, each once, through the add-in as the Outlook stand-in starts it.</summary>
     [Collection("add-in")]
     public class JobTests
     {
