@@ -529,6 +529,7 @@ namespace QuataVik
             {
                 components.Dispose();
             }
+            UninstallHook();
             base.Dispose(disposing);
         }
 
